@@ -316,24 +316,6 @@ namespace TalriVia
 
 	/////////////////////////////////////////////////////////////////////////////
 
-	internal enum SID_NAME_USE : uint
-	{
-		/// <summary>
-		/// Numbered from 1 upward implicitly, so member order fixes each value.
-		/// </summary>
-		SidTypeUser = 1,
-		SidTypeGroup,
-		SidTypeDomain,
-		SidTypeAlias,
-		SidTypeWellKnownGroup,
-		SidTypeDeletedAccount,
-		SidTypeInvalid,
-		SidTypeUnknown,
-		SidTypeComputer,
-	};
-
-	/////////////////////////////////////////////////////////////////////////////
-
 	public enum FB_WEB_LOG_LEVEL {
 		/// <summary>
 		/// The log filter compares these values numerically, so they must keep rising with the

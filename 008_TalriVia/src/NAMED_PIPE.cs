@@ -8,6 +8,8 @@ using System.Security.AccessControl;
 
 namespace TalriVia
 {
+    public delegate void NAMED_PIPE_CONNECTED_CALLBACK(NAMED_PIPE named_pipe);
+
     public class NAMED_PIPE
     {
         IntPtr pipe_handle = KERNEL32_CONSTANTS.INVALID_HANDLE_VALUE;

@@ -1,0 +1,77 @@
+using System;
+
+namespace TalriVia
+{
+	/// <summary>
+	/// Message classes. A message number holds its class in bits 16-31, its index in bits 8-15
+	/// and its severity in the low byte; the loader counts severity 0 or 3 as a successful
+	/// load and 1, 2 or 3 as a successful unload. The enum type name is the class name looked
+	/// up in Messages.xml.
+	/// </summary>
+	public enum FB_MSG_CLASSES : uint
+	{
+		GENERIC = 0x0100,
+		DOTNET_FB_UTIL_MSG_CLASS = 0x0101,
+		VERIFY = 0x0102,
+		FAX_DEVICE = 0x0103,
+		FBCLASS_FB_DLL = 0x0104,
+		WEB_SERVER = 0x0105,
+		DOTFAX_PLUGIN = 0x0106,
+		DOTFAX = 0x0107,
+		PLUGIN_FAX = 0x0108,
+		IPFS = 0x0109,
+		USER_SERVICE = 0x010A,
+		DOTNET_UNKNOWN_MSG_CLASS = 0xFFFF
+	}
+
+	public enum GENERIC_MSG_CLASS : uint
+	{
+		UNKNOWN = 0x0100000A,
+		SUCCESS = 0x01000100,
+		UNLOAD = 0x01000201,
+		NOT_LOADED = 0x01000304,
+		ALREADY_LOADED = 0x01000404,
+		CANT_OPEN_REGISTRY_KEY = 0x01000504,
+		FBMSG_GENERIC_CLASS = 0x01000600,
+		PLUGIN_INIT_SUCCESSFUL = 0x01000700,
+		PLUGIN_TERMINATION_SUCCESSFUL = 0x01000801,
+		PLUGIN_INIT_RUNNING = 0x01000904,
+		PLUGIN_INIT_UNLOADED = 0x01000A04
+	}
+
+	public enum DOTNET_FB_UTIL_MSG_CLASS : uint
+	{
+		SUCCESS = 0x01010000,
+		DLLIMPORT_CALL_FAILED = 0x01010104,
+		RESULT_ELEMENT_NOT_FOUND = 0x01010204
+	}
+
+	/// <summary>
+	/// Any message enum is unboxed through this type to get its number.
+	/// </summary>
+	public enum DUMMY_UINT_ENUM : uint
+	{
+		DUMMY_UINT_ENUM_MAX = 0xFFFFFFFF
+	}
+
+	public enum MESSAGE_DLL_RETURN : uint
+	{
+		ORES_FOUND_REQUESTED_RESOURCE_MESSAGE_STR = 0,
+		OK = ORES_FOUND_REQUESTED_RESOURCE_MESSAGE_STR,
+		ORES_FOUND_UNKNOWN_RESOURCE_MESSAGE_STR = 1
+	}
+
+	public enum FB_SEND_ERROR_TYPE : uint
+	{
+		SUCCESS = 0,
+		BUSY,
+		NO_DIAL_TONE,
+		NO_ANSWER,
+		RETRYABLE,
+		DOCUMENT_CONVERSION,
+		VOICE_ANSWERED,
+		ABORTED,
+		NON_RETRYABLE,
+		SET_USER_ABORT = ABORTED
+	}
+}
