@@ -1051,7 +1051,7 @@ namespace TalriVia
 				str = str.TrimEnd('\r', '\n', ' ', '\t');
 				output_text_box.writeln(str);
 			}
-			else if (output_mode == DEVICE_SETUP_OUTPUT_MODE.OUTPUT_MODE_VERBOSE)
+			else if (output_mode == DEVICE_SETUP_OUTPUT_MODE.VERBOSE)
 			{
 				str = str.TrimEnd('\r', '\n', ' ', '\t');
 				output_text_box.writeln_color(Color.Purple, str);
@@ -1108,7 +1108,7 @@ namespace TalriVia
 					if (verbose_output_check_box.Checked)
 					{
 						// The flags are added to NORMAL, and setup receives all of them.
-						output_mode |= DEVICE_SETUP_OUTPUT_MODE.OUTPUT_MODE_VERBOSE;
+						output_mode |= DEVICE_SETUP_OUTPUT_MODE.VERBOSE;
 					}
 					if (xml_output_check_box.Checked)
 					{

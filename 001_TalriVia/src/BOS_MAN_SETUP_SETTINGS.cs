@@ -1,8 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
 
-using FBUtils;
-
 namespace TalriVia
 {
     /// <summary>

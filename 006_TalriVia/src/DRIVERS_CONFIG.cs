@@ -11,7 +11,6 @@ using System.Text.RegularExpressions;
 using System.Diagnostics;
 using System.ServiceProcess;
 using System.Collections.Specialized;
-using FaxServer;
 
 namespace TalriVia
 {

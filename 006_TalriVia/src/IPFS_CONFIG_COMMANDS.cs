@@ -1,4 +1,4 @@
-namespace TalriVia { using FbUtils;
+namespace TalriVia {
 using System;
 using System.Text;
 using System.Windows.Forms;

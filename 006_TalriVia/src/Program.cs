@@ -4,13 +4,7 @@ using System.IO;
 using System.Xml;
 using System.Diagnostics;
 using System.ServiceProcess;
-using WizardControl6;
-using LdrUtil;
-using LAU_UTILs;
-using FaxSetup;
-using Fax_Util;
 using Microsoft.Win32;
-using Fax_Driver_Utils;
 
 namespace TalriVia
 {

@@ -5,11 +5,9 @@ using System.ServiceProcess;
 using Microsoft.Win32;
 
 using System.Windows.Forms;
-using CASFaxMFCWrapper;
 using System.Text;
 using TalriVia;
 
-using LOADERNET;
 
 
 namespace TalriVia {

@@ -4,7 +4,7 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml;
-using DRIVERS_CONFIG;
+using static TalriVia.DRIVERS_CONFIG;
 
 using TalriVia;
 

@@ -293,7 +293,7 @@ static unsigned long fail(unsigned long num, const char *fmt, ...)
 
 static const char *path(const char *fmt, ...)
 {
-	static char p[4][PATH_MAX + 64];
+	static char p[4][2 * PATH_MAX + 2];
 	static int i;
 	char rel[PATH_MAX];
 	va_list ap;
