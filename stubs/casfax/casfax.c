@@ -1,8 +1,9 @@
 /* Stand-in for the fax engine's client SDK CASFax.dll (sdkOpen, sdkClose, sdkProcessXML,
  * parse_product_key). It answers the <TAGLIST> commands of the setup program (006) and FaxAdmin
  * (005), keeps the engine's configuration, service state and fax queues in files under one folder
- * (CASFAX_DATA_DIR, else CASFaxData beside this library), and its only device is a null fax: a
- * queued message is sent by it at once. The licence check refuses every key. */
+ * (CASFAX_DATA_DIR, else CASFaxData beside this library), and its only device is a null fax: while
+ * the service runs, each call first sends every queued message that has a port. The licence check
+ * refuses every key. */
 #define _GNU_SOURCE
 #include <dirent.h>
 #include <dlfcn.h>
