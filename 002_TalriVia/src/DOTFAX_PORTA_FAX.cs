@@ -2,12 +2,8 @@ using System;
 using System.Collections.Generic;
 
 using System.Runtime.InteropServices;
-using Callback_helper_lib;
 using porta_fax_dotnet;
-using porta_fax_dotnet_helper;
-using fax_comm_dotnet;
-using fx_dotnet_utils;
-using fb_enums_dotnet;
+using fax_comm_dotnet = TalriVia;
 
 namespace TalriVia
 {
@@ -33,7 +29,7 @@ namespace TalriVia
 		/// The action value is ignored. Every signal drains all pending global debug text, so the
 		/// queue never grows while a debug callback is set.
 		/// </summary>
-		private void signal_global_action_needed_callback_func(PORTA_FAX.ACTIONS action)
+		private void signal_global_action_needed_callback_func(ACTIONS action)
 		{
 			if(global_debug_callback != null && porta_fax != null)
 			{

@@ -1,11 +1,6 @@
 using System;
 
-using Callback_helper_lib;
 using porta_fax_dotnet;
-using porta_fax_dotnet_helper;
-using fax_comm_dotnet;
-using fx_dotnet_utils;
-using fb_enums_dotnet;
 
 namespace TalriVia
 {

@@ -772,7 +772,7 @@ namespace TalriVia
 						}
 						// buffer_index advances the destination so one call can fill the buffer
 						// from several session reads.
-						Marshal.Copy(receive_data, receive_data_index, (IntPtr)(buffer_ptr.ToInt32() + buffer_index), count);
+						Marshal.Copy(receive_data, receive_data_index, (IntPtr)(buffer_ptr.ToInt64() + buffer_index), count);
 						if ((receive_data_index += count) >= receive_data.Length)
 						{
 							receive_data = null;

@@ -285,7 +285,7 @@ namespace TalriVia
 			if (direct != null)
 				direct.start_receive_port_callback = (start_receive_callback != null) ? new DOTFAX_START_RECEIVE_PORT_CALLBACK(direct_start_receive_port_callback_func) : null;
 			if (dotfax_porta_fax != null)
-				dotfax_porta_fax.start_receive_port_callback = (start_receive_callback != null) ? new DOTFAX_START_RECEIVE_PORT_CALLBACK(porta_fax_start_receive_port_callback_func) : null;
+				dotfax_porta_fax.set_start_receive_port_callback((start_receive_callback != null) ? new DOTFAX_START_RECEIVE_PORT_CALLBACK(porta_fax_start_receive_port_callback_func) : null);
 
 			if (net_client != null)
 			{

@@ -3,8 +3,6 @@ using System.Xml;
 using System.IO;
 using System.Collections;
 using System.Windows.Forms;
-using PrintAutomation.FaxAddress;
-using PrintAutomation.PrintMessenger;
 
 using Microsoft.Win32;
 

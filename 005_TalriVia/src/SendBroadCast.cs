@@ -7,7 +7,6 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
-using PrintAutomation.PrintMessenger;
 
 
 namespace TalriVia
@@ -121,7 +120,6 @@ namespace TalriVia
 
                 }
             }
-            else
             {
                 //get the content from the list if needed.
 
@@ -131,6 +129,9 @@ namespace TalriVia
                 }
 
             }
+
+            // drop the slots of attachments that failed
+            Array.Resize(ref Content, contentIndex);
 
             // now for the message itself
             MESSAGE Message = new MESSAGE();
@@ -446,6 +447,9 @@ namespace TalriVia
                         Thread.Sleep(500);
                         Application.DoEvents();
                     } while ((FAXAPI.GetQueueCounts(Q_ID.Q_ID_SEND) > 0) || (FAXAPI.GetQueueCounts(Q_ID.Q_ID_SENDING) > 0));
+                    // report the messages that finished since the last pump
+                    ProcessSentMessages();
+                    UpdateCountsDisplay();
                 }
                 finally
                 {

@@ -81,7 +81,7 @@ namespace TalriVia
 						bool is_loaded;
 						XmlNode load_err;
 
-						if(LOADER_CLIENT.get_load_state(specific_loader_config_filename, out is_loaded, out load_err) == LOADER_SERVER_STATE.RUNNING)
+						if(LOADER_CLIENT.get_load_state(specific_loader_config_filename, out is_loaded, out load_err) == LOADER_SERVER_STATE.Loaded)
 						{
 							break;
 						}

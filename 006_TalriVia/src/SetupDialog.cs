@@ -322,7 +322,7 @@ namespace TalriVia {
 
             var cs = SFH.CloseConfig(true);
 
-            if (cs != SetupFaxHardware.CloseStat.AllGood) {
+            if (cs != SetupFaxHardware.CloseStat.Success) {
                 if (cs == SetupFaxHardware.CloseStat.SavedErrorLoading) {
                     Program.show_loader_log_error(null, 
                         "Configuration changes have been saved, but the fax service failed to load with the following error:", 

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.ServiceProcess;
 using System.Diagnostics;
+using porta_fax_dotnet;
 
 namespace TalriVia
 {

@@ -107,7 +107,7 @@ namespace TalriVia
 					}
 					catch (Exception e)
 					{
-						if (web_server.log_level >= FB_WEB_SERVER_LOG_LEVEL.verbose)
+						if (web_server.log_level >= FB_WEB_LOG_LEVEL.VERBOSE)
 						{
 							FB_WEB_UTILS.write_log(web_server, TCP_LOG,
 								"SSL exception: Session #{0}: {1}", e.ToString(), id, e.Message);
@@ -124,7 +124,7 @@ namespace TalriVia
 				// close() from the constructor report id 0.
 				id = Interlocked.Increment(ref next_id);
 
-				if (web_server.log_level >= FB_WEB_SERVER_LOG_LEVEL.verbose)
+				if (web_server.log_level >= FB_WEB_LOG_LEVEL.VERBOSE)
 				{
 					FB_WEB_UTILS.write_log(web_server, TCP_LOG,
 						"Session #{0} Opened with {1}:{2}", null, id, remote_address, remote_port);
@@ -159,7 +159,7 @@ namespace TalriVia
 			if (Interlocked.Increment(ref closed_count) > 1)
 				return;
 
-			if (web_server.log_level >= FB_WEB_SERVER_LOG_LEVEL.verbose)
+			if (web_server.log_level >= FB_WEB_LOG_LEVEL.VERBOSE)
 			{
 				FB_WEB_UTILS.write_log(web_server, TCP_LOG,
 					"Session #{0} Closed", null, id);
@@ -232,7 +232,7 @@ namespace TalriVia
 				// request instead of being closed.
 				if (keep_alive)
 				{
-					if (web_server.log_level >= FB_WEB_SERVER_LOG_LEVEL.verbose)
+					if (web_server.log_level >= FB_WEB_LOG_LEVEL.VERBOSE)
 					{
 						FB_WEB_UTILS.write_log(web_server, TCP_LOG,
 							"Session #{0} Reusing keep-alive session", null, id);
@@ -281,7 +281,7 @@ namespace TalriVia
 					request.process();
 					if (request.dispatched_module_took_over_http_connection)
 					{
-						if (web_server.log_level >= FB_WEB_SERVER_LOG_LEVEL.verbose)
+						if (web_server.log_level >= FB_WEB_LOG_LEVEL.VERBOSE)
 						{
 							FB_WEB_UTILS.write_log(web_server, TCP_LOG,
 								"Session #{0} Dispatched module now owns the session", null, id);
@@ -298,7 +298,7 @@ namespace TalriVia
 
 						if (keep_alive)
 						{
-							if (web_server.log_level >= FB_WEB_SERVER_LOG_LEVEL.verbose)
+							if (web_server.log_level >= FB_WEB_LOG_LEVEL.VERBOSE)
 							{
 								FB_WEB_UTILS.write_log(web_server, TCP_LOG,
 									"Session #{0} Reusing keep-alive session", null, id);
@@ -329,7 +329,7 @@ namespace TalriVia
 			{
 				// At trace level every exception is logged; otherwise IOExceptions stay quiet and
 				// other exceptions are checked below.
-				bool	always_log_it = web_server.log_level >= FB_WEB_SERVER_LOG_LEVEL.trace_only;
+				bool	always_log_it = web_server.log_level >= FB_WEB_LOG_LEVEL.DEBUG;
 
 				if (!always_log_it && excep is not IOException)
 				{
@@ -380,7 +380,12 @@ namespace TalriVia
 
 		public void Write100Continue()
 		{
+			// An interim response: it neither closes the connection nor waits behind the body.
+			bool keep_alive_after = keep_alive;
+			keep_alive = true;
 			write_entire_response_from_string(100, null, null);
+			keep_alive = keep_alive_after;
+			output_stream.Flush();
 		}
 
 		public void write_entire_response_from_string(int status_code, string? extra_headers, string? body)
@@ -511,7 +516,7 @@ namespace TalriVia
 			if (!keep_alive)
 				sb.Append("Connection: close\r\n");
 
-			if (web_server.log_level >= FB_WEB_SERVER_LOG_LEVEL.verbose)
+			if (web_server.log_level >= FB_WEB_LOG_LEVEL.VERBOSE)
 			{
 				// Drops the trailing CRLF and indents each header with a tab for the log.
 				string	header_output = sb.ToString().Substring(0, sb.Length - 2).Replace("\r\n", "\r\n\t");

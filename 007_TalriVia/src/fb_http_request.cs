@@ -211,7 +211,7 @@ public class FB_HTTP_REQUEST
         string header_line;
 
         StringBuilder sb = null;
-        if (web_server.log_level >= FB_PROGRAM.LOG_LEVEL.MESSAGES_AND_DETAILS) {
+        if (web_server.log_level >= FB_WEB_LOG_LEVEL.DEBUG) {
             sb = new StringBuilder (256);
             sb.AppendFormat ("\r\n\t{0}", request_line);
         }
@@ -227,7 +227,7 @@ public class FB_HTTP_REQUEST
                 break;
             }
 
-            if (web_server.log_level >= FB_PROGRAM.LOG_LEVEL.MESSAGES_AND_DETAILS) {
+            if (web_server.log_level >= FB_WEB_LOG_LEVEL.DEBUG) {
                 // never write credentials to the log
                 sb.AppendFormat ("\r\n\t{0}", header_line.StartsWith ("Authorization", StringComparison.OrdinalIgnoreCase) ? "Authorization: ***" : header_line);
             }
@@ -264,7 +264,7 @@ public class FB_HTTP_REQUEST
             }
         }
 
-        if (web_server.log_level >= FB_PROGRAM.LOG_LEVEL.MESSAGES_AND_DETAILS) {
+        if (web_server.log_level >= FB_WEB_LOG_LEVEL.DEBUG) {
             FB_WEB_UTILS.write_log (web_server, "TCP Connection", "Session #{0} request header:{1}", null, http_connection.id, sb.ToString());
         }
 
@@ -684,7 +684,7 @@ public class FB_HTTP_REQUEST
             web_app = virtual_folder.parent_web_app;
         }
 
-        if (web_server.log_level >= FB_PROGRAM.LOG_LEVEL.MESSAGES_AND_DETAILS) {
+        if (web_server.log_level >= FB_WEB_LOG_LEVEL.DEBUG) {
             FB_WEB_UTILS.write_log (web_server, "TCP Connection", "Session #{0}\r\n\tweb_app =  {1}\r\n\tvirtual_dir = {2}\r\n\tphysical_dir = {3}", null, http_connection.id, web_app.name, virtual_folder.virtual_path, virtual_folder.physical_path);
         }
 
@@ -843,7 +843,7 @@ public class FB_HTTP_REQUEST
                     http_connection.user_name = name;
                     http_connection.domain_name = dns_domain_name;
 
-                    if (web_server.log_level >= FB_PROGRAM.LOG_LEVEL.MESSAGES_AND_DETAILS) {
+                    if (web_server.log_level >= FB_WEB_LOG_LEVEL.DEBUG) {
                         FB_WEB_UTILS.write_log (web_server, "TCP Connection", "Session #{0}\r\n\tSecure domain/user =  {1}/{2}", null, http_connection.id, http_connection.domain_name, http_connection.user_name);
                     }
                 }

@@ -70,6 +70,12 @@ namespace TalriVia
 			this.set_error( error_number );
 		}
 
+		public FB_ERROR( uint error_number, string error_message ) : this()
+		{
+			this.error_number = error_number;
+			this.error_message = error_message;
+		}
+
 		/// <summary>
 		/// Must be called straight after the failing P/Invoke call, before any other call that
 		/// could overwrite the last Win32 error. The system message text is passed as an argument

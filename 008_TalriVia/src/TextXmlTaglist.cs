@@ -25,6 +25,10 @@ namespace TalriVia
 
 		public MemoryStream ms;
 
+		public XML_TEXT_TAGLIST ()
+			: this ((Encoding)null)
+		{
+		}
 		public XML_TEXT_TAGLIST (Encoding encoding)
 		{
 			xml_text_writer = new XmlTextWriter (ms = new MemoryStream (256), encoding);
@@ -120,9 +124,17 @@ namespace TalriVia
 			xml_text_writer.WriteEndElement ();
 			--section_depth;
 		}
+		public void AddStatus (string status_str)
+		{
+			AddStatus (status_str, 0, null);
+		}
 		public void AddStatus (string status_str, int status_num)
 		{
 			AddStatus (status_str, status_num, null);
+		}
+		public void AddStatus (string status_str, uint status_num)
+		{
+			AddStatus (status_str, (int)status_num, null);
 		}
 		public void AddStatus (string status_str, int status_num, string exception_str)
 		{
@@ -216,6 +228,10 @@ namespace TalriVia
 			// The writer must sit on a seekable stream whose length can be set, or rollback fails.
 			BaseStream = xml_text_writer.BaseStream;
 			set_status (0, null, null);
+		}
+		public void set_status (int status_num, string status)
+		{
+			set_status (status_num, status, null);
 		}
 		public void set_status (int status_num, string status, string status_ext)
 		{

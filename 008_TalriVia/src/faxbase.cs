@@ -143,13 +143,14 @@ public class NetSatisFAXtion
 
 public abstract class DATABASE_UTIL
 {
-	public enum DATABASE_TYPE { MSSQL = 0, OLEDB = 1, SQLCE = 2, ODBC = 3, MYSQL = 4, SQLCE4 = 5 }
+	public enum DATABASE_TYPE { MSSQL = 0, OLEDB = 1, SQLCE = 2, ODBC = 3, MYSQL = 4, SQLCE4 = 5, SQL_SERVER = MSSQL, SQL_CE = SQLCE }
 
 	public string last_error_str;
 	public ERROR_TYPE last_error_type = ERROR_TYPE.Fatal;
 	public string last_cmd_text;
 	public int command_timeout_seconds = DEFAULT_COMMAND_TIMEOUT_SECONDS;
 	public const int DEFAULT_COMMAND_TIMEOUT_SECONDS = -1; 
+	public const int DEFAULT_MAX_QUERY_RESULT_ROWS = 1000;
 
 	public DATABASE_TYPE db_type;
 	public bool include_milliseconds;

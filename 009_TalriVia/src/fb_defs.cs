@@ -13,7 +13,9 @@ namespace TalriVia
 		/// <summary>
 		/// Only bit 0 is defined.
 		/// </summary>
-		SNIFFER_MODE_MASK	= (byte) 1 << 0
+		SNIFFER_MODE_MASK	= (byte) 1 << 0,
+		SNIFFER_MODE		= SNIFFER_MODE_MASK,
+		IMMEDIATE_PAGE		= SNIFFER_MODE_MASK	//!< The plug-in sends its pages as they come, as in sniffer mode.
 	}
 
 	/// <summary>
@@ -24,7 +26,8 @@ namespace TalriVia
 		IDLE_COMMAND_STATE				= 0,
 		RESET_COMMAND_STATE				= 1,
 		DIAGNOSTICS_COMMAND_STATE		= 2, //! Running diagnostics.
-		SET_AUTO_ANSWER_COMMAND_STATE   = 3
+		SET_AUTO_ANSWER_COMMAND_STATE   = 3,
+		ABORTING						= 4
 	}
 
 	/// <summary>
@@ -75,6 +78,7 @@ namespace TalriVia
         PLUGIN_FAX_DEVICE_TYPE      = 11,
         NULLFAX_PLUGIN_DEVICE_TYPE      = 12,
         DOTFAX_PLUGIN_DEVICE_TYPE = 13,
+        DOTFAX = DOTFAX_PLUGIN_DEVICE_TYPE,
 
 		UNKNOWN_FAX_DEVICE_TYPE     = 255
 	}
@@ -112,6 +116,10 @@ namespace TalriVia
 		SEND_CAPABLE_MASK						    = (byte) (1 << 4),		//!< This FAX device may transmit (send) faxes.
 		RECEIVE_CAPABLE_MASK					    = (byte) (1 << 5),		//!< This FAX device may receive (answer) faxes.
 		NO_BUFFERED_PAGE_PERCENT_LOGIC_MASK         = (byte) (1 << 6),      //!< Pretend the percent of pages sent is based on all the free buffers.
+		DOTFAX									    = (byte) (1 << 7),		//!< A DotFax plug-in port.
+		IN_USE_MASK								    = FAX_DEVICE_IN_USE_MASK,
+		FAX_OUT									    = SEND_CAPABLE_MASK,
+		FAX_IN									    = RECEIVE_CAPABLE_MASK
 	}
 	/// <summary>
 	/// FAX dial modes.
@@ -164,14 +172,27 @@ namespace TalriVia
 	    RECEIVING_PROTOCOL_STATE        =   4,		//!< Protocol is receiving.
 		PRE_MESSAGE_PROTOCOL_STATE      =   5,		//!< Protocol is emitting the pre-message(s).
 		POST_MESSAGE_PROTOCOL_STATE     =   6,		//!< Protocol is emitting the post-message(s).
-		DISCONNECTING_PROTOCOL_STATE    =   7		//!< Protocol is disconnecting.
+		DISCONNECTING_PROTOCOL_STATE    =   7,		//!< Protocol is disconnecting.
+		RESYNCING						=	8,
+		ESTABLISHING_SEND_MODEM_PARMS	=	9,
+		ESTABLISHING_SEND_TRAINING		=	10,
+		TRANSFERRING_ECM_COMMAND_DATA	=	11,
+		RECEIVING_RESPONSE				=	12,
+		SENDING_RESPONSE				=	13,
+		GENERATING_TONE					=	14,
+		NONE							=	IDLE_PROTOCOL_STATE,
+		IDLE							=	IDLE_PROTOCOL_STATE,
+		DIAL							=	DIALING_PROTOCOL_STATE,
+		ANSWER							=	ANSWERING_PROTOCOL_STATE,
+		FPS_SENDING_PAGE				=	TRANSMITTING_PROTOCOL_STATE,
+		TRANSFERRING_IMAGE_DATA			=	TRANSMITTING_PROTOCOL_STATE
 	}
 
 	/// <summary>
 	/// FAX Status Mode for current fax operation
 	/// </summary>
 	[FlagsAttribute]
-	public enum FAX_STATUS_MODE	: UInt16
+	public enum FAX_STATUS_MODE	: UInt32
 	{
 		/// <summary>
 		/// Bits 0-5 describe the running operation, bits 6-10 diagnostics results, bits 11-12 image
@@ -191,7 +212,29 @@ namespace TalriVia
 		DIAGNOSTICS_SUCCESS_MASK				    = (UInt16) 1 << 10,
 
         SANITIZED_IMAGE_MASK                        = (UInt16) 1 << 11,
-        G711_ALAW_AUDIO_MASK                        = (UInt16) 1 << 12
+        G711_ALAW_AUDIO_MASK                        = (UInt16) 1 << 12,
+        RINGING                                     = (UInt32) 1 << 13,
+        HANGING_UP                                  = (UInt32) 1 << 14,
+        COPY_QUALITY_OK                             = (UInt32) 1 << 15,
+        OVERFLOW_OCCURRED                           = (UInt32) 1 << 16,
+        TIFF_READ_FAIL_MASK                         = (UInt32) 1 << 17,
+        DONT_CLOSE_ON_NEXT_FAX                      = (UInt32) 1 << 18,
+        END_OF_PAGE_SCAN_LINES                      = (UInt32) 1 << 19,     //!< end_of_page_scan_line_count holds the page just ended.
+
+        // Names of the other fax layers; a name means what the *_MASK it equals means.
+        OFF_HOOK                                    = HOLDUP_MASK,          //!< A call waits for fax_comm_release_holdup.
+        SEND                                        = SENDING_MASK,
+        SEND_ACTIVE                                 = SENDING_MASK,
+        RECEIVE                                     = RECEIVING_MASK,
+        RECEIVE_ACTIVE                              = RECEIVING_MASK,
+        RECEIVER                                    = RECEIVING_MASK,
+        TRANSFER_ACTIVE_MASK                        = SENDING_MASK | RECEIVING_MASK,
+        READY_FOR_MORE_PAGES                        = PENDING_ACK_RECEIVE_PAGE_MASK, //!< Page ended; next_receive_page is wanted.
+        END_OF_PAGE_OK                              = PENDING_ACK_RECEIVE_PAGE_MASK,
+        DONE                                        = FAX_ALL_DONE_MASK,    //!< The fax is finished, good or bad.
+        ALL_DONE                                    = FAX_ALL_DONE_MASK,
+        WORK_COMPLETE                               = FAX_ALL_DONE_MASK,
+        TERMINATED                                  = FAX_ALL_DONE_MASK
 	}
 
     /// <summary>
@@ -220,7 +263,26 @@ namespace TalriVia
 		CURRENT_TRANSFER_TYPE_DELTA_MASK				= (UInt32) 1 << 13,		//!< Current transfer type delta.
     	ERROR_COUNT_DELTA_MASK							= (UInt32) 1 << 14,		//!< Error count delta.
         MODULATION_PAGE_BYTES_SENT_DELTA_MASK			= (UInt32) 1 << 15,		//!< Modulation page bytes sent delta.
-        ALL												= 0xFFFFFFFF
+        CAPABILITIES									= (UInt32) 1 << 16,		//!< Allowed image/transfer types of the FAX_COMM changed.
+        ALL												= 0xFFFFFFFF,
+
+        // Names of the other fax layers; a name means what the *_DELTA_MASK it equals means.
+        MODE = MODE_DELTA_MASK, MODE_BIT = MODE_DELTA_MASK, SET_MODE = MODE_DELTA_MASK,
+        COMMAND_STATE = COMMAND_STATE_DELTA_MASK, COMMAND_STATE_BIT = COMMAND_STATE_DELTA_MASK,
+        PROTOCOL_STATE = PROTOCOL_STATE_DELTA_MASK, PROTOCOL_BIT = PROTOCOL_STATE_DELTA_MASK,
+        MODEM_PARMS = BAUD_RATE_DELTA_MASK, BAUD_RATE_BIT = BAUD_RATE_DELTA_MASK,
+        FREE_KBYTES = FREE_BUFFER_KBYTES_DELTA_MASK,
+        TRANSFER_SIZE = MAX_IMAGE_TRANSFER_SIZE_DELTA_MASK,
+        TRANSFER_PAGE_NUMBER = TRANSFER_PAGE_NUMBER_DELTA_MASK, TRANSFER_PAGE_NUMBER_BIT = TRANSFER_PAGE_NUMBER_DELTA_MASK,
+        PAGE_COUNT = PAGE_COUNT_DELTA_MASK, PAGE_COUNT_BIT = PAGE_COUNT_DELTA_MASK, FSDB_PAGE_NUMBER = PAGE_COUNT_DELTA_MASK,
+        ERROR_CODE = ERROR_CODE_DELTA_MASK, ERROR_BIT = ERROR_CODE_DELTA_MASK,
+        TIMERS = CONNECT_SECONDS_DELTA_MASK, SECONDS_BIT = CONNECT_SECONDS_DELTA_MASK,
+        FAX_COMM = ACTIVE_FAX_COMM_DELTA_MASK, DOTFAX_CALL = ACTIVE_FAX_COMM_DELTA_MASK, CONFIGURED_MASK = ACTIVE_FAX_COMM_DELTA_MASK,
+        CURRENT_IMAGE_TYPE = CURRENT_IMAGE_TYPE_DELTA_MASK, CURRENT_IMAGE_TYPE_BIT = CURRENT_IMAGE_TYPE_DELTA_MASK,
+        CURRENT_TRANSFER_TYPE = CURRENT_TRANSFER_TYPE_DELTA_MASK, TRANSFER_STATE_BIT = CURRENT_TRANSFER_TYPE_DELTA_MASK,
+        ERROR_COUNTS = ERROR_COUNT_DELTA_MASK, ERROR_COUNTS_BIT = ERROR_COUNT_DELTA_MASK,
+        MODULATION_PAGE_BYTES_SENT = MODULATION_PAGE_BYTES_SENT_DELTA_MASK, FSDB_MODULATION_PAGE_BYTES_SENT = MODULATION_PAGE_BYTES_SENT_DELTA_MASK,
+        TIFF_TAG_BIT = MODULATION_PAGE_BYTES_SENT_DELTA_MASK
 
 	}
 
@@ -243,7 +305,8 @@ namespace TalriVia
 		/// Value 1 is not defined.
 		/// </summary>
 		DID_RECEIVED_DIAL_NUMBER_TYPE = 2,
-		LOCAL_FAX_DTMF_DIGITS_DIAL_NUMBER_TYPE = 3
+		LOCAL_FAX_DTMF_DIGITS_DIAL_NUMBER_TYPE = 3,
+		SIP_URI = 4
     }
 
 	/// <summary>
@@ -278,7 +341,48 @@ namespace TalriVia
                                                     COLOR_IMAGE_TYPE_MASK | 
                                                     DPI_200H_400V_IMAGE_TYPE_MASK | 
                                                     DPI_300H_300V_IMAGE_TYPE_MASK | 
-                                                    DPI_400H_400V_IMAGE_TYPE_MASK)
+                                                    DPI_400H_400V_IMAGE_TYPE_MASK),
+        FIT_CLEAR                               = (UInt16) 1 << 12,
+        FIT_FINE                                = (UInt16) 1 << 13,
+        FIT_SUPERFINE                           = (UInt16) 1 << 14,
+        FIT_ASN1                                = (UInt16) 1 << 15,
+
+        // Names of the other fax layers. The type is 16 bits wide (plugin_fax casts it to ushort),
+        // so each name is the *_MASK of the same coding or vertical resolution; widths are not kept.
+        NULL                                    = 0,
+        T4_1D                                   = HUFFMAN_IMAGE_TYPE_MASK,
+        T4_2D                                   = TWO_D_HUFFMAN_IMAGE_TYPE_MASK,
+        FIT_2D                                  = TWO_D_HUFFMAN_IMAGE_TYPE_MASK,
+        BILEVEL_MMR_MASK                        = T6_IMAGE_TYPE_MASK,
+        BILEVEL_MMR_SEG_MASK                    = T6_IMAGE_TYPE_MASK,
+        RAW                                     = PCX_IMAGE_TYPE_MASK,
+        BILEVEL_MASK                            = HUFFMAN_IMAGE_TYPE_MASK | TWO_D_HUFFMAN_IMAGE_TYPE_MASK | T6_IMAGE_TYPE_MASK | PCX_IMAGE_TYPE_MASK,
+        TIFF6_BILEVEL                           = BILEVEL_MASK,     //!< Documents the fax server renders to bilevel fax pages.
+        DCM3                                    = BILEVEL_MASK,
+        TEXT_PLAIN                              = BILEVEL_MASK,
+        TEXT_FORMATTED                          = BILEVEL_MASK,
+        UNIDRVHI                                = BILEVEL_MASK,
+        GRAY_MASK                               = JPEG_IMAGE_TYPE_MASK,
+        TIFF6_GRAY5                             = JPEG_IMAGE_TYPE_MASK,
+        COLOR_MASK                              = COLOR_IMAGE_TYPE_MASK,
+        JBIG_FINE                               = JBIG_IMAGE_TYPE_MASK,
+        FIT_200D                                = COARSE_IMAGE_TYPE_MASK,   //!< 98 lines per inch.
+        FIT_200                                 = FINE_IMAGE_TYPE_MASK,     //!< 196 lines per inch.
+        FIT_R8                                  = DPI_200H_400V_IMAGE_TYPE_MASK, //!< 1728 pels a line.
+        FIT_R12                                 = DPI_300H_300V_IMAGE_TYPE_MASK, //!< 2592 pels a line.
+        FIT_R16                                 = DPI_400H_400V_IMAGE_TYPE_MASK, //!< 3456 pels a line.
+        NORMAL_RES_NORMAL_WIDTH                 = COARSE_IMAGE_TYPE_MASK,
+        NORMAL_RES_A4_WIDTH                     = COARSE_IMAGE_TYPE_MASK,
+        NORMAL_RES_B4_WIDTH                     = COARSE_IMAGE_TYPE_MASK,
+        FINE_RES_NORMAL_WIDTH                   = FINE_IMAGE_TYPE_MASK,
+        FINE_RES_A4_WIDTH                       = FINE_IMAGE_TYPE_MASK,
+        FINE_RES_B4_WIDTH                       = FINE_IMAGE_TYPE_MASK,
+        SUPERFINE_RES_NORMAL_WIDTH              = DPI_200H_400V_IMAGE_TYPE_MASK,
+        SUPERFINE_RES_A4_WIDTH                  = DPI_200H_400V_IMAGE_TYPE_MASK,
+        SUPERFINE_RES_B4_WIDTH                  = DPI_200H_400V_IMAGE_TYPE_MASK,
+        F300_RES_NORMAL_WIDTH                   = DPI_300H_300V_IMAGE_TYPE_MASK,
+        F300_RES_A4_WIDTH                       = DPI_300H_300V_IMAGE_TYPE_MASK,
+        F300_RES_B4_WIDTH                       = DPI_300H_300V_IMAGE_TYPE_MASK
 	}
 
 	/// <summary>
@@ -301,7 +405,20 @@ namespace TalriVia
                                                     INTEL_FILE_TRANSFER_MASK | 
                                                     CCITT_FILE_TRANSFER_MASK | 
                                                     GAMMAFAX_FILE_TRANSFER_MASK | 
-                                                    V34_TRANSFER_MASK)
+                                                    V34_TRANSFER_MASK),
+		T38_IP									= (byte) 1 << 6,
+		MEETME									= (byte) 1 << 7,
+
+		// Names of the other fax layers. The type is 8 bits wide (plugin_fax casts it to byte).
+		NULL									= 0,
+		T30										= FAX_IMAGE_TRANSFER_MASK,
+		FDT										= FAX_IMAGE_TRANSFER_MASK,
+		ECHOFAX									= FAX_ECM_IMAGE_TRANSFER_MASK,
+		V34FAX									= V34_TRANSFER_MASK,
+		IMAGE_MASK								= FAX_IMAGE_TRANSFER_MASK | FAX_ECM_IMAGE_TRANSFER_MASK | V34_TRANSFER_MASK | T38_IP | MEETME,
+		UNCOMPRESSED_FIXED_MASK					= INTEL_FILE_TRANSFER_MASK,
+		UNCOMPRESSED_STRIPED_MASK				= CCITT_FILE_TRANSFER_MASK,
+		UNCOMPRESSED_SEGMENTED_MASK				= GAMMAFAX_FILE_TRANSFER_MASK
 	}
 
 	/// <summary>
@@ -354,7 +471,16 @@ namespace TalriVia
         SHOW_OUTPUT_TYPE_NONE = 15u,
         SHOW_OUTPUT_DISPLAY_DATE_MASK = 16u,
         SHOW_OUTPUT_DISPLAY_TIME_MASK = 32u,
-        SHOW_RING3_WAIT_OUTPUT_MASK = 64u
+        SHOW_RING3_WAIT_OUTPUT_MASK = 64u,
+        COMMENT = 128u, //!< Later lines are written as comments, after the header.
+        TO_FILE_FROM_PRECISE_TIME_MASK = 256u,
+        TO_RING3_BUFFER_FROM_PRECISE_TIME_MASK = 512u,
+        SHOW_TYPE_CONSOLE = SHOW_OUTPUT_TYPE_CONSOLE,
+        TO_CONSOLE_AS_COMMAND_LINE = SHOW_OUTPUT_TYPE_CONSOLE,
+        SHOW_TYPE_FILE = SHOW_OUTPUT_TYPE_FILE,
+        SEPARATE_FILES_AS_COMMAND_LINE = SHOW_OUTPUT_TYPE_FILE, //!< One file per device, <device>.dbg.
+        SHOW_TYPE_LOG = SHOW_OUTPUT_TYPE_FBLOGGER,
+        SHOW_MODE_STANDARD = SHOW_OUTPUT_DISPLAY_TIME_MASK
     }
 
 }

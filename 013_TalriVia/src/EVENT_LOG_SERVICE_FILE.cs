@@ -553,7 +553,7 @@ namespace TalriVia
                     log_file = open_if_needed( log_base_name );
                 }
                 if ( log_file != null ) {
-                    log_file.write_event( System.DateTime.Now, process_str, message_str, null, (string) null, xml_debug );
+                    log_file.write_event( System.DateTime.Now, process_str, message_str, null, (Stream) null, xml_debug );
                 }
             }
             catch {

@@ -57,6 +57,10 @@ namespace TalriVia
 
     public class USER_ID
     {
+        public const int P_READ = (int)USER_PRIVILEGES.USER;
+        public const int P_MODIFY = 0x2;
+        public const int USER_MANAGER_PRIVS = (int)USER_PRIVILEGES.SUPERVISOR;
+
         public string id_str = string.Empty;        // CAS_FB32
         public string password = string.Empty;
         public string name = string.Empty;

@@ -61,7 +61,7 @@ namespace TalriVia
                         // returns 0 bytes counts toward a timeout rather than ending the loop.
                         if (art.timeout(read))
                         {
-                            throw FB_ACTIVE_READ_TIMEOUT.read_timeout_exception;
+                            throw FB_ACTIVE_READ_TIMEOUT.get_read_timeout_exception();
                         }
                     }
 
@@ -110,7 +110,7 @@ namespace TalriVia
                 }
                 else if (art.timeout(0))
                 {
-                    throw FB_ACTIVE_READ_TIMEOUT.read_timeout_exception;
+                    throw FB_ACTIVE_READ_TIMEOUT.get_read_timeout_exception();
                 }
 
                 return read;
@@ -126,7 +126,7 @@ namespace TalriVia
                 }
                 else if (art.timeout(0))
                 {
-                    throw FB_ACTIVE_READ_TIMEOUT.read_timeout_exception;
+                    throw FB_ACTIVE_READ_TIMEOUT.get_read_timeout_exception();
                 }
 
                 return c;

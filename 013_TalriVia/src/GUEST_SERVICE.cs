@@ -1,4 +1,3 @@
-using LOG;
 using System;
 using System.Xml;
 

@@ -8,6 +8,11 @@ namespace TalriVia
         internal static API_CONTROLLER api_ctl = new API_CONTROLLER();
         private class XML_API : XML_API_BASE
         {        
+            public XmlNodeList cmd_nodes
+            {
+                get { return this.xml_doc.DocumentElement.ChildNodes; }
+            }
+
             public bool stream_to_doc(XmlTextReader xml_input)
             {
                 return this.xml_text_reader_to_xml_doc(xml_input, null);

@@ -296,7 +296,7 @@ namespace TalriVia {
 			at = new FB_ACTIVE_READ_TIMEOUT();
 			do {
 				if (at.timeout(m_read_buf_size = iStream.br.Read(m_read_buf, 0, count))) {
-					throw FB_ACTIVE_READ_TIMEOUT.read_timeout_exception;
+					throw FB_ACTIVE_READ_TIMEOUT.get_read_timeout_exception();
 				}
 			} while (m_read_buf_size == 0);
 

@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using System.Security.Cryptography;
-using System.Data.SqlServerCe;
 
 namespace TalriVia
 {

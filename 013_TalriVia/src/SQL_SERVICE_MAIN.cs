@@ -4,7 +4,7 @@ namespace TalriVia
 	using System.Threading;
 	using System.Xml;
 	using System.Collections.Generic;
-	using Utils;
+	using static TalriVia.Utils;
 
 	internal class SQL_SERVICE_MAIN : IDisposable {
 
@@ -106,7 +106,7 @@ namespace TalriVia
 
 								db.datetime_is_local = dt_is_local != 0;
 
-								object[][] arrays_of_rows =
+								object[][] arrays_of_rows = (object[][])
 									db.query(table_name, xml_node_int(cmd_node, "Count", DATABASE_UTIL.DEFAULT_MAX_QUERY_RESULT_ROWS),
 										sqls, where_str.Length > 0 ? where_str : null, (orderby_str.Length > 0) ? orderby_str.Split(new char[] { ',' }) : null);
 

@@ -131,7 +131,7 @@ namespace TalriVia
 				if (get_user_service_v1_api())
 					return false;
 
-				user_api_v2 = (USER_SERVICE_API_V2)LOADER_INTERFACE.call_module_interface("GetUserServiceAPIV2");
+				user_api_v2 = (USER_SERVICE_API_V2)LOADER_INTERFACE.call_module_interface("GetUserServiceAPIV2", null);
 
 				if (user_api_v2 == null)
 					return false;
@@ -142,7 +142,7 @@ namespace TalriVia
 
 		private bool get_user_service_v1_api() 
 			{
-			user_api_v1 = (USER_SERVICE_API)LOADER_INTERFACE.call_module_interface("GetUserServiceAPI");
+			user_api_v1 = (USER_SERVICE_API)LOADER_INTERFACE.call_module_interface("GetUserServiceAPI", null);
 
 			if (user_api_v1 == null)
 				return false;
@@ -242,7 +242,7 @@ namespace TalriVia
 
 			if (format == USER_SERVICE_API.PASSWORD_FORMAT.PW2)
 				passed_in_pw2 = CAS.ScrambleToNonUnicode(from_pw2(passed_in_pw2));
-			else if (format == USER_SERVICE_API.PASSWORD_FORMAT.Clear)
+			else if (format == USER_SERVICE_API.PASSWORD_FORMAT.PlainText)
 				passed_in_pw2 = CAS.ScrambleToNonUnicode(passed_in_pw2);
 
 			if (string.Compare(configured_pw1, passed_in_pw2) != 0)

@@ -1333,7 +1333,7 @@ namespace TalriVia
         {
             System.Xml.XmlDocument global_xml_doc;
             GLOBAL_XML_CFG ldr_glo_cfg = new GLOBAL_XML_CFG();
-            string load_err_str;
+            FB_ERROR load_err_str;
             if ( (load_err_str = ldr_glo_cfg.read_global_cfg(full_name_override, out global_xml_doc)) == null)
             {
                 // get event name if one is specified

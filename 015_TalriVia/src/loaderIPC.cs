@@ -1,6 +1,3 @@
-using FBInterfaces;
-using TalriVia.LoaderServer;
-
 namespace TalriVia
 {
     abstract class LOADER_SHARED_MEM

@@ -5,8 +5,6 @@ using System.Text;
 using System.Threading;
 using System.Reflection;
 using System.Diagnostics;
-using FBInterfaces;
-using AlphaCB_Types;
 
 
 namespace TalriVia

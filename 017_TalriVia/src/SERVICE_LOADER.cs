@@ -83,7 +83,7 @@ namespace TalriVia
 
       try
       {
-        string name_if_loaded_as_service = ldr_clt.name_if_loaded_as_service;
+        string name_if_loaded_as_service = ldr_clt.get_name_if_loaded_as_service ();
         // A null name means no instance is running. An empty name means one is running as an
         // application. Any other value is the name of the running service.
         if (name_if_loaded_as_service != null)
@@ -408,7 +408,7 @@ namespace TalriVia
       catch (Exception run_error)
       {
         string s = "An argument specified on the service start is invalid: " + run_error.Message;
-        SERVICE_LOADER.ldr_svr.set_loader_state(LOADER_SERVER_STATE.waiting_load, s);
+        SERVICE_LOADER.ldr_svr.set_loader_state(LOADER_SERVER_STATE.NotLoaded, s);
         SERVICE_LOADER.run_notification_dll(NOTIFICATION_STATE.LoadFailure);
         // Rethrowing makes the service start fail after the state and the plug-in have been
         // updated.
@@ -480,7 +480,7 @@ namespace TalriVia
       }
       catch (Exception run_exception)
       { 
-        ldr_svr.set_loader_state(LOADER_SERVER_STATE.waiting_load, run_exception.ToString());
+        ldr_svr.set_loader_state(LOADER_SERVER_STATE.NotLoaded, run_exception.ToString());
         run_notification_dll(NOTIFICATION_STATE.LoadFailure);
       }
       dbg_out("Exit start_load");
@@ -544,7 +544,7 @@ namespace TalriVia
       }
       catch (Exception run_exception)
       { 
-        ldr_svr.set_loader_state(LOADER_SERVER_STATE.waiting_load, run_exception.ToString());
+        ldr_svr.set_loader_state(LOADER_SERVER_STATE.NotLoaded, run_exception.ToString());
         run_notification_dll(NOTIFICATION_STATE.UnloadFailure);
       }
       dbg_out("Exit start_unload");
@@ -567,7 +567,7 @@ namespace TalriVia
 
         // Wakes anything waiting on shutdown so that a later unload and Join do not block.
         ldr_svr.m_server_shutdown_event.Set ();
-        ldr_svr.set_loader_state(LOADER_SERVER_STATE.waiting_load, e.ToString());
+        ldr_svr.set_loader_state(LOADER_SERVER_STATE.NotLoaded, e.ToString());
         run_notification_dll(NOTIFICATION_STATE.LoadFailure);
       }
     }
@@ -580,7 +580,7 @@ namespace TalriVia
         bool load_event_signaled = false;
         bool some_module_failed_load = false;
 
-        foreach (int module_id in ldr_svr.module_id_array)
+        foreach (int module_id in ldr_svr.get_module_id_array())
         {
           if (ldr_svr.module_load(module_id) == 0)
           {
@@ -605,7 +605,7 @@ namespace TalriVia
         if (load_event_signaled == true)
         {
           dbg_out("Loaded and waiting");
-          ldr_svr.set_loader_state(LOADER_SERVER_STATE.waiting_unload, null);
+          ldr_svr.set_loader_state(LOADER_SERVER_STATE.Loaded, null);
           LOADER_SERVER.signal_ldr_app_action_events();
           // Modules loaded before a failure stay loaded, and the plug-in is told LoadFailure
           // instead of Loaded.
@@ -627,7 +627,7 @@ namespace TalriVia
       {
         ldr_svr.m_server_shutdown_event.Set ();
         start_unload();
-        ldr_svr.set_loader_state(LOADER_SERVER_STATE.waiting_load, e.ToString());  // must come after since it will call Set
+        ldr_svr.set_loader_state(LOADER_SERVER_STATE.NotLoaded, e.ToString());  // must come after since it will call Set
       }
 
       dbg_out("Exit command thread");
