@@ -214,7 +214,7 @@ namespace TalriVia
         public void set_receive_state(bool can_receive)
         {
             if (ipfs_client != null)
-            { ipfs_client.receive_state = (can_receive ? IPFS_RECEIVE_STATE.NONE : IPFS_RECEIVE_STATE.INBOUND_SESSIONS); }
+            { ipfs_client.receive_state = (can_receive ? IPFS_RECEIVE_STATE.INBOUND_SESSIONS : IPFS_RECEIVE_STATE.NONE); }
         }
 
     } // END OF DOTFAX_COMMUNICATOR CLASS

@@ -144,6 +144,14 @@ namespace TalriVia
 		[STAThread]
 		static int Main(string[] args)
 		{
+			// The SQL login test run under a service account: it reads its arguments from the
+			// file, and writes the result back into it for DatabaseProperties to read.
+			if (args.Length == 2 && String.Equals(args[0], "/TESTSQL", StringComparison.OrdinalIgnoreCase))
+			{
+				new DatabaseProperties.SQL_TEST().external_test(args[1]);
+				return 0;
+			}
+
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
 

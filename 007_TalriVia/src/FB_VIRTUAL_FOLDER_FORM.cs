@@ -28,12 +28,13 @@ namespace TalriVia
 			cancel_button.DialogResult = DialogResult.Cancel;
 			panel.Controls.Add(ok_button);
 			panel.Controls.Add(cancel_button);
+			// sized before the docked control is added, which would take the form's default size
+			this.ClientSize = new Size(virtual_folder_ctrl.Width, virtual_folder_ctrl.Height + panel.Height);
 			virtual_folder_ctrl.Dock = DockStyle.Fill;
 			this.Controls.Add(virtual_folder_ctrl);
 			this.Controls.Add(panel);
 			this.AcceptButton = ok_button;
 			this.CancelButton = cancel_button;
-			this.ClientSize = new Size(virtual_folder_ctrl.Width, virtual_folder_ctrl.Height + panel.Height);
 			this.Name = "FB_VIRTUAL_FOLDER_FORM";
 			this.Text = "Virtual Folder Config";
 			if (input_virtual_folder != null)

@@ -195,6 +195,8 @@ namespace TalriVia
 				for(int i = 0; i < additional_web_apps_list_box.Items.Count; i++)
 					web_site.additional_web_apps[i] = ((FB_WEB_APP_LIST_BOX_ITEM)additional_web_apps_list_box.Items[i]).web_app;
 			}
+			else
+				web_site.additional_web_apps = null;
 		}
 		#endregion /*  Interface Methods (FB_SITE_SERVER_INTF) */
 

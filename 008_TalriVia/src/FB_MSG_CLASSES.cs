@@ -78,6 +78,17 @@ namespace TalriVia
 		EXCEPTION_UNKNOWN_ERROR = 0x01080604
 	}
 
+	/// <summary>
+	/// IPFS errors; err_30061 is the status number the IPFS peers exchange for an unknown remote error.
+	/// </summary>
+	public enum IPFS_MSG_CLASS : uint
+	{
+		NoConfigOption = 0x01090104,
+		ConfigFileNotFound = 0x01090204,
+		UnknownException = 0x01090304,
+		err_30061_IPFC_AN_UNKNOWN_REMOTE_ERR = 30061
+	}
+
 	public enum DOTNET_FB_UTIL_MSG_CLASS : uint
 	{
 		SUCCESS = 0x01010000,

@@ -10,7 +10,9 @@ namespace TalriVia.LogServices
     {
         LocalAndLogURI,
         TRACE_INFO,
-        TRACE_ERROR
+        TRACE_ERROR,
+        Brief,
+        Debug
     }
 
     /// <summary>

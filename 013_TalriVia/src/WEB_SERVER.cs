@@ -329,6 +329,7 @@ namespace TalriVia
                     mime = new MIMEPostDecode();
                     MemoryStream ms = new MemoryStream();
                     mime.decode(http_request.input_stream, http_request.content_length, tfq, ms);
+                    body = Stream.Null;         // the decoder has read the whole body
                     ms.Position = 0;
                     xml_input = new XmlTextReader(ms);
                 }

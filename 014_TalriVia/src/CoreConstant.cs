@@ -148,7 +148,12 @@ namespace TalriVia
 			XmlUtf8 =4,		// This is wrapped by Packet and will have raw Xml in UTF-8
 									//    The raw xml can go to multiple protocols.
 
-			Error_BufferTooSmallForPacket = 0x80000000
+			Error_BufferTooSmallForPacket = 0x80000000,
+
+			NONE = Unknown,
+			PAYLOAD = Stream,
+			XML = XmlUtf8 | Packet,
+			HAS_NON_BLOCKING_DATA = XmlUtf8 | Packet		// A whole packet or XML block is ready to read.
 		};
   
 	public struct IPFS_DATA_TYPE_INFO
@@ -183,6 +188,8 @@ namespace TalriVia
             AccountDefault = 0,
             EnableReceive = 1,
             DisableReceive = 2,
+            INBOUND_SESSIONS = EnableReceive,
+            NONE = DisableReceive
         };
 
 

@@ -7,13 +7,16 @@ namespace TalriVia
 		/// <summary>
 		/// Declared in connection order; code comparing states by value relies on this order.
 		/// </summary>
+		Unknown = -1,
 		StartOutboundConnect = 0,
 		WaitOutboundConnect,
 		StartInboundConnect,
 		WaitInboundConnect,
 		Connected,
 		StartClose,
-		Closed
+		Closed,
+		OPEN = Connected,
+		CLOSED = Closed
 	};
 
 	[Flags]

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Xml;
-using LogServices;
 using System.Threading;
 using System.Security.Cryptography;
 

@@ -535,7 +535,7 @@ namespace TalriVia
                     // accepted once the receive buffer is overfull.
                     if (seq_ahead > (uint)Math.Max(in_buf.space_in_buffer, 0))
                     {
-                        log.write("Error: Sequence out of range,SQN=" + msgSeqNum + ",NSQ=" + next_receive_sequence_number + ",SID=" + session_id_str, cmd_node.OuterXml, debug_trace: true);
+                        log.write("Error: Sequence out of range,SQN=" + msgSeqNum + ",NSQ=" + next_receive_sequence_number + ",SID=" + session_id_str, cmd_node.OuterXml, DebugIsXML: true);
                         return;
                     }
                     // SortedList.Add throws on a duplicate key, so a repeated out-of-sequence
@@ -575,7 +575,7 @@ namespace TalriVia
                             }
                             if (length < 0 || offset < 0)
                             {
-                                log.write("Error: Invalid data format,SID=" + session_id_str, d.OuterXml, debug_trace: true); // note: hence debug logging of possible error-reporting failure
+                                log.write("Error: Invalid data format,SID=" + session_id_str, d.OuterXml, DebugIsXML: true); // note: hence debug logging of possible error-reporting failure
                             }
                             else
                             {
@@ -593,7 +593,7 @@ namespace TalriVia
                                         + ",sib=" + in_buf.space_in_buffer
                                         + ",q=" + in_buf.dti_queue.count
                                         + ",snd=" + is_send,
-                                        d.OuterXml, debug_trace: true); ;
+                                        d.OuterXml, DebugIsXML: true); ;
                                 }
                                 if (acceleration_state == ACCELERATION_STATE.UpdateOnImport)
                                 {

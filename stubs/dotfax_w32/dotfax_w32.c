@@ -195,6 +195,7 @@ struct PORT {
 typedef struct {
 	PORT *sender;
 	PORT *receiver;
+	int offered;                    /* the receiver rings: it has armed auto-answer */
 	int connected;
 	uint8_t buffer[LINE_BUFFER_SIZE];
 	uint32_t count;
@@ -243,6 +244,24 @@ static CALL *call_of(PORT *port)
 	CALL *call = &port->driver->call;
 
 	return (call->sender == port || call->receiver == port) ? call : NULL;
+}
+
+/* The receiver rings once it answers calls; until then the call waits, as a line rings on. */
+static void offer_call(CALL *call)
+{
+	PORT *port = call->sender, *peer = call->receiver;
+
+	if (call->offered || !peer->auto_answer)
+		return;
+	call->offered = 1;
+	memcpy(peer->fax_comm.dial_number, port->fax_comm.dial_number, sizeof(peer->fax_comm.dial_number));
+	memcpy(peer->fax_comm.caller_id, port->fax_comm.caller_id, sizeof(peer->fax_comm.caller_id));
+	memcpy(peer->fax_comm.remote_csid, port->fax_comm.local_csid, sizeof(peer->fax_comm.remote_csid));
+	memcpy(peer->fax_comm.sub_address, port->fax_comm.sub_address, sizeof(peer->fax_comm.sub_address));
+	peer->fax_comm.received_dial_number_type = DID_RECEIVED_DIAL_NUMBER_TYPE;
+	peer->fax_status.mode = (peer->fax_status.mode & ~MODE_DONE) | MODE_RINGING | MODE_OFF_HOOK;
+	peer->fax_status.protocol_state = PROTOCOL_ANSWER;
+	changed(peer, DELTA_MODE | DELTA_PROTOCOL_STATE | DELTA_FAX_COMM);
 }
 
 /* Called by a driver's init_overlay: its two devices, joined back to back. */
@@ -376,7 +395,7 @@ uint32_t fax_comm_reset(void *fci_ptr, void *fc_ptr)
 	CALL *call;
 
 	pthread_mutex_lock(&lock);
-	if ((call = call_of(port)) != NULL)
+	if ((call = call_of(port)) != NULL && (call->sender == port || call->offered))
 		end_call(call, call->sender == port ? 0 : ERROR_LINE_DROPPED, call->receiver == port ? 0 : ERROR_LINE_DROPPED);
 	memset(&port->fax_status, 0, sizeof(port->fax_status));
 	port->auto_answer = 0;
@@ -391,6 +410,8 @@ uint32_t fax_comm_set_auto_answer_mode(void *fci_ptr, void *fc_ptr)
 
 	pthread_mutex_lock(&lock);
 	port->auto_answer = port->fax_comm.rings_before_answer != 0;
+	if (port->driver->call.receiver == port)
+		offer_call(&port->driver->call);
 	pthread_mutex_unlock(&lock);
 	return 0;
 }
@@ -422,11 +443,12 @@ uint32_t fax_comm_dial(void *fci_ptr, void *fc_ptr, int dont_use_dial_prefix)
 
 	pthread_mutex_lock(&lock);
 	port->fax_status.mode &= ~MODE_DONE;
-	if (call->sender != NULL || !peer->open || !peer->auto_answer) {
+	if (call->sender != NULL || !peer->open) {
 		CALL busy = { port, port };
+		uint32_t error = call->sender != NULL ? ERROR_BUSY : ERROR_NO_ANSWER;
 
-		/* a busy line or a far end that does not answer ends this dial only */
-		end_call(&busy, call->sender != NULL ? ERROR_BUSY : ERROR_NO_ANSWER, 0);
+		/* a busy line, or a far end not open, ends this dial only */
+		end_call(&busy, error, error);
 		pthread_mutex_unlock(&lock);
 		return 0;
 	}
@@ -435,15 +457,7 @@ uint32_t fax_comm_dial(void *fci_ptr, void *fc_ptr, int dont_use_dial_prefix)
 	port->fax_status.mode |= MODE_OFF_HOOK;
 	port->fax_status.protocol_state = PROTOCOL_DIAL;
 	changed(port, DELTA_MODE | DELTA_PROTOCOL_STATE);
-
-	memcpy(peer->fax_comm.dial_number, port->fax_comm.dial_number, sizeof(peer->fax_comm.dial_number));
-	memcpy(peer->fax_comm.caller_id, port->fax_comm.caller_id, sizeof(peer->fax_comm.caller_id));
-	memcpy(peer->fax_comm.remote_csid, port->fax_comm.local_csid, sizeof(peer->fax_comm.remote_csid));
-	memcpy(peer->fax_comm.sub_address, port->fax_comm.sub_address, sizeof(peer->fax_comm.sub_address));
-	peer->fax_comm.received_dial_number_type = DID_RECEIVED_DIAL_NUMBER_TYPE;
-	peer->fax_status.mode = (peer->fax_status.mode & ~MODE_DONE) | MODE_RINGING | MODE_OFF_HOOK;
-	peer->fax_status.protocol_state = PROTOCOL_ANSWER;
-	changed(peer, DELTA_MODE | DELTA_PROTOCOL_STATE | DELTA_FAX_COMM);
+	offer_call(call);
 	pthread_mutex_unlock(&lock);
 	return 0;
 }
@@ -456,7 +470,7 @@ uint32_t fax_comm_release_holdup(void *fci_ptr, void *fc_ptr, int accept)
 	CALL *call;
 
 	pthread_mutex_lock(&lock);
-	if ((call = call_of(port)) == NULL || call->receiver != port || call->connected) {
+	if ((call = call_of(port)) == NULL || call->receiver != port || !call->offered || call->connected) {
 		port->fax_status.mode &= ~(MODE_RINGING | MODE_OFF_HOOK);
 		changed(port, DELTA_MODE);
 		pthread_mutex_unlock(&lock);

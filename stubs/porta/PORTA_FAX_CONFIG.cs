@@ -28,6 +28,8 @@ namespace porta_fax_dotnet
 		public uint send_and_receive_device_count;
 		public PORTA_FAX_CONFIG_MODES mode;
 		public AUDIO_TYPES allowed_audio_types;
+		public TalriVia.TRANSFER_TYPES allowed_transfer_types;
+		public TalriVia.IMAGE_TYPES allowed_image_types;
 		public string sip_registrar_str;
 		public string sip_registrar_user_name_str;
 		public string sip_registrar_password_str;
