@@ -12,7 +12,9 @@ namespace TalriVia.Tests
 	/// 005 FaxAdmin: its screens driven through their own handlers, with the fax engine stand-in
 	/// (CASFax.dll, data in a folder of each test) behind FaxAPI. Modal dialogs the screens open
 	/// are answered by a timer: file dialogs get a file name, AddText gets text, FieldMatchImport
-	/// is accepted and message boxes are closed, their text kept.
+	/// is accepted and message boxes are closed, their text kept. The dialogs the screens open
+	/// and never dispose are disposed at the end of each test, while their owners are still
+	/// whole; left to the finalizer they lay out an owner whose fonts may be gone already.
 	/// </summary>
 	public class FaxAdminTests : IDisposable
 	{
@@ -22,6 +24,7 @@ namespace TalriVia.Tests
 		readonly Queue<string> file_names = new Queue<string>();
 		string typed_text;
 		readonly Timer dialogs = new Timer();
+		readonly List<Form> shown = new List<Form>();
 
 		public FaxAdminTests()
 		{
@@ -36,6 +39,8 @@ namespace TalriVia.Tests
 		public void Dispose()
 		{
 			dialogs.Stop();
+			for (int i = shown.Count - 1; i >= 0; i--)
+				shown[i].Dispose();
 			File.Delete(settings_path);
 			Environment.SetEnvironmentVariable("CASFAX_DATA_DIR", null);
 		}
@@ -44,6 +49,8 @@ namespace TalriVia.Tests
 		{
 			foreach (Form form in Application.OpenForms)
 			{
+				if (!shown.Contains(form))
+					shown.Add(form);
 				if (form is AddText)
 				{
 					((AddText)form).TEXT.Text = typed_text;

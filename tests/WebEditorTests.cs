@@ -14,7 +14,8 @@ namespace TalriVia.Tests
 	/// FB_VIRTUAL_FOLDER_FORM, FB_IP_FILTER_CTRL, FB_IP_RANGE_FORM, IP_ADDRESS_FORM; 013
 	/// HTTP_SERVER_CTRL) driven through their own handlers. The modal dialogs they open are answered
 	/// by a timer, one step per dialog in the order they appear; message boxes are closed and their
-	/// text kept.
+	/// text kept. The dialogs are disposed at the end of each test, while their owners are still
+	/// whole; left to the finalizer they lay out an owner whose fonts may be gone already.
 	/// </summary>
 	public class WebEditorTests : IDisposable
 	{
@@ -22,6 +23,7 @@ namespace TalriVia.Tests
 		readonly List<string> messages = new List<string>();
 		readonly Timer dialogs = new Timer();
 		readonly Stopwatch waited = new Stopwatch();
+		readonly List<Form> shown = new List<Form>();
 
 		public WebEditorTests()
 		{
@@ -33,6 +35,8 @@ namespace TalriVia.Tests
 		public void Dispose()
 		{
 			dialogs.Stop();
+			for (int i = shown.Count - 1; i >= 0; i--)
+				shown[i].Dispose();
 		}
 
 		void step(string form_type, Action<Form> action)
@@ -44,7 +48,11 @@ namespace TalriVia.Tests
 		{
 			Form top = null;
 			foreach (Form form in Application.OpenForms)
+			{
+				if (!shown.Contains(form))
+					shown.Add(form);
 				top = form;
+			}
 			if (top == null)
 				return;
 			if (top.GetType().Name == "MessageBoxForm")

@@ -172,9 +172,9 @@ namespace TalriVia
 
                 // The transfer size and free space bits are masked out of the port's delta bits.
                 // They are recomputed locally below, and only when the image type changed.
-                base.status_delta_bits =
+                base.set_status_delta_bits(
                     session.port.fax_status.status_delta_bits &
-                    ~(FAX_STATUS_DELTA_BITS.TRANSFER_SIZE | FAX_STATUS_DELTA_BITS.FREE_KBYTES);
+                    ~(FAX_STATUS_DELTA_BITS.TRANSFER_SIZE | FAX_STATUS_DELTA_BITS.FREE_KBYTES));
 
                 if (image_type != fax_status.current_image_type)
                     set_status_transfer_size_and_free_kbytes();
@@ -315,7 +315,7 @@ namespace TalriVia
             {
                 lock (this)
                 {
-                    exception_error_and_all_done = e;
+                    set_exception_error_and_all_done(e);
                 }
                 check_and_set_wait_status_change_event();
             }
@@ -403,7 +403,7 @@ namespace TalriVia
             {
                 lock (this)
                 {
-                    exception_error_and_all_done = e;
+                    set_exception_error_and_all_done(e);
                 }
                 check_and_set_wait_status_change_event();
             }
@@ -510,7 +510,7 @@ namespace TalriVia
                     // Abort is marked under the lock, and the session is flagged too. The process
                     // thread then closes the session and resets the state.
                     fax_status.command_state = FAX_COMMAND_STATE.ABORTING;
-                    status_delta_bits = FAX_STATUS_DELTA_BITS.COMMAND_STATE;
+                    set_status_delta_bits(FAX_STATUS_DELTA_BITS.COMMAND_STATE);
                     if (session != null)
                         session.aborting = true;
                 }
@@ -562,7 +562,7 @@ namespace TalriVia
                 {
                     can_receive_state = receive_state;
                     show.line_write("set_receive_state = {0}", can_receive_state);
-                    net_communicator.receive_state = can_receive_state;
+                    net_communicator.set_receive_state(can_receive_state);
                 }
             }
 
@@ -582,7 +582,7 @@ namespace TalriVia
                 }
                 catch (System.Exception e)
                 {
-                    exception_error_and_all_done = e;
+                    set_exception_error_and_all_done(e);
                 }
             }
             check_and_set_wait_status_change_event();
@@ -595,8 +595,8 @@ namespace TalriVia
             lock (this)
             {
                 // Manual receive is always refused for these ports.
-                error_and_all_done = (uint)FB_MSG_CLASSES.FAX_DEVICE |
-                    (uint)FAX_DEVICE_MSG_CLASS.CANT_FINISH_COMMAND_WHIILE_NOT_ENABLED;
+                set_error_and_all_done((uint)FB_MSG_CLASSES.FAX_DEVICE |
+                    (uint)FAX_DEVICE_MSG_CLASS.CANT_FINISH_COMMAND_WHIILE_NOT_ENABLED);
             }
             check_and_set_wait_status_change_event();
         }
@@ -613,7 +613,7 @@ namespace TalriVia
                 }
                 catch (System.Exception e)
                 {
-                    exception_error_and_all_done = e;
+                    set_exception_error_and_all_done(e);
                 }
             }
             // This wakes a session that is waiting in wait_and_update_status, so it can see the
@@ -634,7 +634,7 @@ namespace TalriVia
                 }
                 catch (System.Exception e)
                 {
-                    exception_error_and_all_done = e;
+                    set_exception_error_and_all_done(e);
                 }
             }
             session.wait_event.Set();
@@ -657,7 +657,7 @@ namespace TalriVia
                 }
                 catch (System.Exception e)
                 {
-                    exception_error_and_all_done = e;
+                    set_exception_error_and_all_done(e);
                 }
             }
             session.wait_event.Set();
@@ -681,7 +681,7 @@ namespace TalriVia
                 }
                 catch (System.Exception e)
                 {
-                    exception_error_and_all_done = e;
+                    set_exception_error_and_all_done(e);
                 }
             }
             session.wait_event.Set();
@@ -720,7 +720,7 @@ namespace TalriVia
 
             fax_status.transfer_page_number = 1;
             set_status_transfer_size_and_free_kbytes();
-            status_delta_bits = FAX_STATUS_DELTA_BITS.ALL;
+            set_status_delta_bits(FAX_STATUS_DELTA_BITS.ALL);
 
             status_changed_callback(session);
         }
@@ -789,7 +789,7 @@ namespace TalriVia
                             dotfax_plugin_to_use.show.line_write("Call rejected...");
                             // A rejected call finishes the port with error code zero, so the
                             // rejection is not reported as a failure.
-                            dotfax_plugin_to_use.error_and_all_done = 0;
+                            dotfax_plugin_to_use.set_error_and_all_done(0);
                             dotfax_plugin_to_use.check_and_set_wait_status_change_event();
                         }
                     }
@@ -831,7 +831,7 @@ namespace TalriVia
                     sb.Append(',');
                 sb.Append("fax_in");
             }
-            reg_key.SetValue("Mode", sb.ToString());
+            reg_key.SetValue("mode", sb.ToString());
             // The driver name is stored per port only when the default differs, so the port always
             // resolves to PLUGIN_FAX_W32.
             if (default_fax_driver_name != "PLUGIN_FAX_W32")
@@ -872,8 +872,8 @@ namespace TalriVia
                 {
                     try
                     {
-                        net_communicator.receive_state = false;
-                        net_communicator.start_receive_port_callback = null;
+                        net_communicator.set_receive_state(false);
+                        net_communicator.set_start_receive_port_callback(null);
                     }
                     catch
                     {
@@ -947,7 +947,7 @@ namespace TalriVia
                             // create_port are removed on shutdown.
                             if (String.Compare(reg_key.GetValue("fax_driver_name",
                                 default_fax_driver_name).ToString().Trim(), "PLUGIN_FAX_W32", true) == 0 &&
-                                key_name.StartsWith("DFPI_"))
+                                key_name.StartsWith("DFPI_", StringComparison.OrdinalIgnoreCase))
                             {
                                 delete_it = true;
                             }
@@ -992,7 +992,7 @@ namespace TalriVia
                 // The template's audio buffer size is copied to every cloned port.
                 default_dotfax_plugin.audio_read_buffer_size = 24000;
 
-                fnm_reg_key = Utils.open_registry_base_path_key(false);
+                fnm_reg_key = Utils.open_registry_base_path_key(true);
 
                 if ((fnmi_reg_key = fnm_reg_key.OpenSubKey("dotfax_plugin")) == null)
                     FB_EXCEPTION.throw_fb_exception
@@ -1054,7 +1054,7 @@ namespace TalriVia
                         // created below.
                         if (String.Compare(reg_key.GetValue("fax_driver_name",
                             default_fax_driver_name).ToString().Trim(), "PLUGIN_FAX_W32", true) == 0 &&
-                            key_name.StartsWith("DFPI_"))
+                            key_name.StartsWith("DFPI_", StringComparison.OrdinalIgnoreCase))
                         {
                             delete_it = true;
                         }
@@ -1109,8 +1109,8 @@ namespace TalriVia
                     // The communicator is sized by the number of receive-capable ports counted
                     // above.
                     net_communicator.open(available_receive_capable_port_count, (XmlNode)null);
-                    net_communicator.start_receive_port_callback =
-                        new DOTFAX_START_RECEIVE_PORT_CALLBACK(start_receive_port_callback);
+                    net_communicator.set_start_receive_port_callback(
+                        new DOTFAX_START_RECEIVE_PORT_CALLBACK(start_receive_port_callback));
                 }
             }
             catch (System.Exception e)

@@ -143,7 +143,7 @@ public class NetSatisFAXtion
 
 public abstract class DATABASE_UTIL
 {
-	public enum DATABASE_TYPE { MSSQL = 0, OLEDB = 1, SQLCE = 2, ODBC = 3, MYSQL = 4, SQLCE4 = 5, SQL_SERVER = MSSQL, SQL_CE = SQLCE }
+	public enum DATABASE_TYPE { MSSQL = 0, OLEDB = 1, SQLCE = 2, ODBC = 3, MYSQL = 4, SQLCE4 = 5 }
 
 	public string last_error_str;
 	public ERROR_TYPE last_error_type = ERROR_TYPE.Fatal;

@@ -51,7 +51,7 @@ namespace TalriVia
 				if (Log.LogDebug) { l.WriteEvent("OrderBy: " + orderby_str, null); }
 				if (Log.LogDebug) { l.WriteEvent("DateTimeIsLocal: " + dt_is_local, null); }
 
-				if ((server_name.Length == 0) && (db.db_type == DATABASE_UTIL.DATABASE_TYPE.SQL_SERVER)) {
+				if ((server_name.Length == 0) && (db.db_type == DATABASE_UTIL.DATABASE_TYPE.MSSQL)) {
 					error_or_null = new FB_ERROR("Missing 'Server' name");
 				} else if (database_name.Length == 0) {
 					error_or_null = new FB_ERROR("Missing 'Database' name");
@@ -220,7 +220,7 @@ namespace TalriVia
 				if (Log.LogDebug) { l.WriteEvent("Database: " + database_name, null); }
 				if (Log.LogDebug) { l.WriteEvent("Table: " + table_name, null); }
 
-				if ((server_name.Length == 0) && (db.db_type == DATABASE_UTIL.DATABASE_TYPE.SQL_SERVER)) {
+				if ((server_name.Length == 0) && (db.db_type == DATABASE_UTIL.DATABASE_TYPE.MSSQL)) {
 					error_or_null = new FB_ERROR("Missing 'Server' name");
 				} else if (database_name.Length == 0) {
 					error_or_null = new FB_ERROR("Missing 'Database' name");
@@ -293,7 +293,7 @@ namespace TalriVia
 					if (Log.LogDebug) { l.WriteEvent("Table: " + table_name, null); }
 					if (Log.LogDebug) { l.WriteEvent("Column: " + col_str, null); }
 
-					if ((server_name.Length == 0) && (db.db_type == DATABASE_UTIL.DATABASE_TYPE.SQL_SERVER)) {
+					if ((server_name.Length == 0) && (db.db_type == DATABASE_UTIL.DATABASE_TYPE.MSSQL)) {
 						error_or_null = new FB_ERROR("Missing 'Server' name");
 					} else if (database_name.Length == 0) {
 						error_or_null = new FB_ERROR("Missing 'Database' name");
@@ -463,7 +463,7 @@ namespace TalriVia
 
 						this.sql_main = sql_main;
 
-                        if (db.db_type == DATABASE_UTIL.DATABASE_TYPE.SQL_CE) {
+                        if (db.db_type == DATABASE_UTIL.DATABASE_TYPE.SQLCE) {
                             server_name = "Data Source="  +  database_name;
                         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Text;
 using System.Threading;
 using System.Xml;
 
@@ -23,7 +22,7 @@ namespace TalriVia
     public class IPFS_CLIENT : IDisposable
     {
         public IPFS_ACTIVITY_LOG log;
-        public IPFS_RECEIVE_STATE receive_state = IPFS_RECEIVE_STATE.DisableReceive;
+        IPFS_RECEIVE_STATE _receive_state = IPFS_RECEIVE_STATE.DisableReceive;
 
         IPFS_CLIENT_ACCEPT_SESSION_CALLBACK accept_session_callback;
         string url;
@@ -38,6 +37,16 @@ namespace TalriVia
         volatile bool disposing;
         Thread writer_thread, reader_thread;
         HttpWebRequest parked_read;
+        string posted_presence;
+
+        /// <summary>
+        /// Whether the server may offer receive sessions; a change goes to the server at once.
+        /// </summary>
+        public IPFS_RECEIVE_STATE receive_state
+        {
+            get { return _receive_state; }
+            set { _receive_state = value; wake_writer(); }
+        }
 
         public IPFS_CLIENT(IPFS_CLIENT_ACCEPT_SESSION_CALLBACK accept_session_callback)
         {
@@ -46,12 +55,16 @@ namespace TalriVia
         }
 
         /// <summary>
-        /// Reads the &lt;IPFS&gt; section of the program's .config file.
+        /// Reads the &lt;IPFS&gt; section of the first configuration file Global.xml names, where the
+        /// setup program keeps the IPFS client's settings.
         /// </summary>
         public FB_ERROR set_config()
         {
+            GLOBAL_XML_CFG global_cfg = new GLOBAL_XML_CFG();
             FB_ERROR fb_err;
-            XmlNode cfg_node = IPFS_CORE.load_ipfs_config(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, out fb_err);
+            if ((fb_err = global_cfg.read_global_cfg()) != null)
+                return fb_err;
+            XmlNode cfg_node = IPFS_CORE.load_ipfs_config(global_cfg.all_cfg_file_names[0], out fb_err);
             if (cfg_node == null)
                 return fb_err;
             return set_config(cfg_node);
@@ -195,11 +208,14 @@ namespace TalriVia
             foreach (IPFS_CLIENT_SESSION session in list)
                 if (session.uses_receive_session && session.session_state != IPFS_SESSION_STATE.Closed)
                     ++uses_receive_sessions;
+            string presence = receive_session_count + "," + uses_receive_sessions + "," + (int)receive_state;
             tw.WriteStartElement(IPFS_CORE.ClientPresence_str);
             tw.WriteAttributeString(IPFS_CORE.MaxRcvSessionCount_str, receive_session_count.ToString());
             tw.WriteAttributeString(IPFS_CORE.UsesRcvSession_str, uses_receive_sessions.ToString());
             tw.WriteAttributeString(IPFS_CORE.ClientRcvState_str, ((int)receive_state).ToString());
             tw.WriteEndElement();
+            if (presence != posted_presence)
+                has_session_data = true;
 
             if (parked_read_post)
             {
@@ -266,6 +282,7 @@ namespace TalriVia
             }
 
             XMLBIN_RECEIVE response = exchange(ew, parked_read_post ? (park_seconds + 30) * 1000 : 60 * 1000, parked_read_post);
+            posted_presence = presence;
             return process_response(response) && !parked_read_post;
         }
 
@@ -293,7 +310,9 @@ namespace TalriVia
                 using (Stream s = request.GetRequestStream())
                 {
                     s.Write(xml, 0, xml.Length);
-                    s.Write(bin, 0, bin.Length);
+                    // (on Mono an empty write sends the body again)
+                    if (bin.Length > 0)
+                        s.Write(bin, 0, bin.Length);
                 }
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {

@@ -15,7 +15,7 @@ namespace TalriVia {
     DONT_USE_DIAL_PREFIX_MASK               = 1u << 6,
 
     AUTO_ANSWER                             = AUTO_ANSWER_MASK,
-    MANUAL_RECEIVE                          = DOING_MANUAL_RECEIVE_MASK,
+    MANUAL_RECEIVE                          = DO_NEXT_RECEIVE_PAGE_MASK,
     PAGE                                    = DO_END_SEND_PAGE_WHEN_BUFFER_EMPTY_MASK,
     PALS                                    = MORE_PAGES_TO_FOLLOW_MASK,
     QUEUED                                  = DONT_USE_DIAL_PREFIX_MASK

@@ -66,6 +66,10 @@ namespace TalriVia {
 
     private  IntPtr           sip_call_id_int_ptr          = IntPtr.Zero;
 
+    // Under Mono (no kernel32) the status change event is this AutoResetEvent; its handle is what
+    // the native side is given.
+    private  AutoResetEvent   mono_wait_status_change_event;
+
     /// <summary>
     /// Byte offset of the string pointer inside the unmanaged FAX_STATUS. fax_comm_get_status reads
     /// the native string that StructureToPtr allocated at this offset, so it can free that string
@@ -246,6 +250,7 @@ namespace TalriVia {
       }
 
       if ( do_set_wait_status_change_event ) {
+        if ( FB_PORTABLE.Mono_Runtime != null ) mono_wait_status_change_event.Set(); else
         KERNEL32_IMPORTS.SetEvent( fax_comm.wait_status_change_event );
       }
     }
@@ -515,7 +520,7 @@ namespace TalriVia {
           image_buffer_count += (ushort)count;
 
           image_buffer_in_ptr
-                          = (IntPtr)( (ulong)(uint)image_buffer_in_ptr
+                          = (IntPtr)( (ulong)(long)image_buffer_in_ptr
                                                               +
                                                                count );
 
@@ -553,7 +558,9 @@ namespace TalriVia {
         this.fax_comm_ptr = fax_comm_ptr;
 
         // Auto-reset and initially unsignalled. Each SetEvent releases one waiter and then rearms.
-        IntPtr wait_status_change_event = KERNEL32_IMPORTS.
+        IntPtr wait_status_change_event = FB_PORTABLE.Mono_Runtime != null ?
+                                            ( mono_wait_status_change_event = new AutoResetEvent( false ) ).SafeWaitHandle.DangerousGetHandle() :
+                                          KERNEL32_IMPORTS.
                                                             CreateEvent( IntPtr.Zero,
                                                                          false,
                                                                          false,
@@ -585,7 +592,7 @@ namespace TalriVia {
 
         // End is one past the last byte. Example: start 0x1000 with 8192 bytes gives end 0x3000.
         image_buffer_end_ptr
-                        = (IntPtr)( (ulong)(uint)image_buffer_start_ptr
+                        = (IntPtr)( (ulong)(long)image_buffer_start_ptr
                                                         +
                                                  io_buffer_size );
 
@@ -652,6 +659,7 @@ namespace TalriVia {
                       &&
                 fax_comm.wait_status_change_event != IntPtr.Zero ) {
 
+          if ( FB_PORTABLE.Mono_Runtime != null ) mono_wait_status_change_event.Close(); else
           KERNEL32_IMPORTS.CloseHandle( fax_comm.wait_status_change_event );
         }
         fax_comm = null;
@@ -918,7 +926,7 @@ namespace TalriVia {
 
       image_buffer_out_ptr =
                       (IntPtr)
-                          ( (ulong)(uint)image_buffer_out_ptr + count_to_put );
+                          ( (ulong)(long)image_buffer_out_ptr + count_to_put );
 
       if ( (uint)image_buffer_out_ptr >=  (uint)image_buffer_end_ptr ) {
         image_buffer_out_ptr = image_buffer_start_ptr;
@@ -963,7 +971,7 @@ namespace TalriVia {
 
       image_buffer_in_ptr =
                       (IntPtr)
-                            ( (ulong)(uint)image_buffer_in_ptr + count_to_put );
+                            ( (ulong)(long)image_buffer_in_ptr + count_to_put );
 
       if ( (uint)image_buffer_in_ptr >= (uint)image_buffer_end_ptr ) {
         image_buffer_in_ptr  = image_buffer_start_ptr;
@@ -1107,7 +1115,7 @@ namespace TalriVia {
 
         if ( (uint)(  audio_buffer_out_ptr
                               =
-                      (IntPtr)( (ulong)(uint)audio_buffer_out_ptr + count_to_put )
+                      (IntPtr)( (ulong)(long)audio_buffer_out_ptr + count_to_put )
                               ) >= (uint)audio_buffer_end_ptr ) {
 
           audio_buffer_out_ptr = audio_buffer_start_ptr;
@@ -1183,7 +1191,7 @@ namespace TalriVia {
 
           audio_buffer_in_ptr
                       = (IntPtr)
-                            ( (ulong)(uint)audio_buffer_in_ptr + count_to_copy );
+                            ( (ulong)(long)audio_buffer_in_ptr + count_to_copy );
 
           audio_buffer_count += count_to_copy;
           PLUGIN_FAX_W32_IMPORTS.

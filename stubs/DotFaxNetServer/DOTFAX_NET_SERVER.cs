@@ -122,6 +122,20 @@ namespace TalriVia
 				session.close_session(0);
 		}
 
+		/// <summary>
+		/// A fax comes in: it is offered to the next client that can receive it.
+		/// </summary>
+		public void deliver(FAX fax)
+		{
+			lock (faxes_to_deliver)
+				faxes_to_deliver.Enqueue(fax);
+			lock (clients)
+			{
+				foreach (CLIENT client in clients.Values)
+					client.wake.Set();
+			}
+		}
+
 		List<SERVER_SESSION> all_sessions()
 		{
 			List<SERVER_SESSION> list = new List<SERVER_SESSION>();
@@ -233,7 +247,8 @@ namespace TalriVia
 				context.Response.Headers[XMLBIN.x_xmlbin_header] = XMLBIN.make_x_xmlbin_header_value(xml.Length, bin.Length);
 				context.Response.ContentLength64 = xml.Length + bin.Length;
 				context.Response.OutputStream.Write(xml, 0, xml.Length);
-				context.Response.OutputStream.Write(bin, 0, bin.Length);
+				if (bin.Length > 0)
+					context.Response.OutputStream.Write(bin, 0, bin.Length);
 				context.Response.Close();
 			}
 			catch (Exception e)
@@ -461,15 +476,8 @@ namespace TalriVia
 					break;
 			}
 			lock (faxes_to_deliver)
-			{
 				taken_faxes.Add(fax);
-				faxes_to_deliver.Enqueue(fax);
-			}
-			lock (clients)
-			{
-				foreach (CLIENT client in clients.Values)
-					client.wake.Set();
-			}
+			deliver(fax);
 			wait_closed(net_session);
 		}
 
