@@ -12,9 +12,9 @@ namespace TalriVia.Tests
 	/// 005 FaxAdmin: its screens driven through their own handlers, with the fax engine stand-in
 	/// (CASFax.dll, data in a folder of each test) behind FaxAPI. Modal dialogs the screens open
 	/// are answered by a timer: file dialogs get a file name, AddText gets text, FieldMatchImport
-	/// is accepted and message boxes are closed, their text kept. The dialogs the screens open
-	/// and never dispose are disposed at the end of each test, while their owners are still
-	/// whole; left to the finalizer they lay out an owner whose fonts may be gone already.
+	/// is accepted and message boxes are closed, their text kept. The forms the timer saw are
+	/// disposed at the end of each test: a dialog shown with an owner and left to the finalizer
+	/// lays that owner out again, whose fonts may have been finalized first.
 	/// </summary>
 	public class FaxAdminTests : IDisposable
 	{

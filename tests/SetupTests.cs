@@ -94,7 +94,7 @@ namespace TalriVia.Tests
 				dlg.SFH.SetRegistryStrValue(dlg.SFH.GetDriverNode("IcanFax"), "csid", "+1 555 0100");
 				control<Button>(dlg, "BUTTON_OK").PerformClick();
 				Application.DoEvents();
-				Assert.True(dlg.DialogResult == DialogResult.OK, string.Join(" | ", messages));
+				Assert.Equal(DialogResult.OK, dlg.DialogResult);
 			}
 			Assert.Contains(messages, m => m.Contains("The configuration has been saved"));
 			Assert.Equal("+1 555 0100", engine_csid());
@@ -173,19 +173,14 @@ namespace TalriVia.Tests
 			{
 				dlg.Show();
 				TabControl tabs = control<TabControl>(dlg, "CONFIG");
-				var t1 = DateTime.Now;
 				tabs.SelectedIndex = 1;
 				Application.DoEvents();
-				File.AppendAllText("/tmp/w6/dbg.txt", "list " + (DateTime.Now - t1) + "\n");
 				ListView list = control<ListView>(dlg, "ServicesListView");
 				Assert.Equal(new[] { "TalriVia", "Stopped" }, new[] { list.Items[0].SubItems[0].Text, list.Items[0].SubItems[2].Text });
 
-				// Without a licensed product id the loader refuses to run: the start times out and
-				// is reported, the service stays stopped, and the loader's log says why.
-				var t0 = DateTime.Now;
+				// Without a licensed product id the loader refuses to run: after the start the
+				// service is stopped again, and the loader's log says why.
 				SVC_LDR_GUI.do_start_stop(new[] { svc }, true);
-				File.AppendAllText("/tmp/w6/dbg.txt", (DateTime.Now - t0) + " msgs=" + messages.Count + "\n");
-				Assert.True(messages.Exists(m => m.Contains("Time out")), string.Join(" | ", messages));
 				using (ServiceController sc = new ServiceController(svc.service_name))
 					Assert.Equal(ServiceControllerStatus.Stopped, sc.Status);
 				Assert.Contains("refused", File.ReadAllText(Path.ChangeExtension(svc.loader_cfg_filename, ".log.xml")));

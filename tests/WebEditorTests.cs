@@ -14,8 +14,9 @@ namespace TalriVia.Tests
 	/// FB_VIRTUAL_FOLDER_FORM, FB_IP_FILTER_CTRL, FB_IP_RANGE_FORM, IP_ADDRESS_FORM; 013
 	/// HTTP_SERVER_CTRL) driven through their own handlers. The modal dialogs they open are answered
 	/// by a timer, one step per dialog in the order they appear; message boxes are closed and their
-	/// text kept. The dialogs are disposed at the end of each test, while their owners are still
-	/// whole; left to the finalizer they lay out an owner whose fonts may be gone already.
+	/// text kept. The forms the timer saw are disposed at the end of each test: a dialog shown
+	/// with an owner and left to the finalizer lays that owner out again, whose fonts may have
+	/// been finalized first.
 	/// </summary>
 	public class WebEditorTests : IDisposable
 	{
