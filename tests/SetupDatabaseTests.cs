@@ -225,19 +225,19 @@ namespace TalriVia.Tests
 			using (SqlFailoverDialog dlg = new SqlFailoverDialog(null, db_list, new List<DRIVERS_CONFIG.PORT_SERVER_TYPE>()))
 			{
 				dlg.Show();
-				failover_servers.Enqueue("10.0.0.2");
+				failover_servers.Enqueue("127.0.0.2");
 				click(dlg, "AddButton_Click");
-				failover_servers.Enqueue("10.0.0.3");
+				failover_servers.Enqueue("127.0.0.3");
 				click(dlg, "AddButton_Click");
 				ListView list = control<ListView>(dlg, "FailoverDbListView");
-				Assert.Equal(new[] { "1: 10.0.0.2", "2: 10.0.0.3" }, new[] { list.Items[0].Text, list.Items[1].Text });
+				Assert.Equal(new[] { "1: 127.0.0.2", "2: 127.0.0.3" }, new[] { list.Items[0].Text, list.Items[1].Text });
 				// The second set is selected after the add; Up moves it first.
 				dlg.GetType().GetMethod("UpDownButton_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dlg, new object[] { control<Button>(dlg, "UpButton"), EventArgs.Empty });
-				Assert.Equal("1: 10.0.0.3", list.Items[0].Text);
+				Assert.Equal("1: 127.0.0.3", list.Items[0].Text);
 				click(dlg, "MyOKButton_Click");
 				Assert.Equal(DialogResult.OK, dlg.DialogResult);
 			}
-			Assert.Equal(new[] { "10.0.0.3", "10.0.0.2" }, db_list[0].failover_list.ConvertAll(f => f.sql_server).ToArray());
+			Assert.Equal(new[] { "127.0.0.3", "127.0.0.2" }, db_list[0].failover_list.ConvertAll(f => f.sql_server).ToArray());
 			Assert.Equal("talrivia_store", db_list[0].failover_list[0].database);
 		}
 

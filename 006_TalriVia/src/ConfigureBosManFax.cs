@@ -18,7 +18,8 @@ namespace TalriVia
 
 		public XmlDocument Detect()
 		{
-			BOS_MAN_DEVICE_SETUP setup = new BOS_MAN_DEVICE_SETUP();
+			// A scan only: the Boston software is installed by the board setup program (001), not here.
+			BOS_MAN_DEVICE_SETUP setup = new BOS_MAN_DEVICE_SETUP(false, string.Empty, string.Empty);
 			XmlDocument log = DEVICE_SCAN.run(setup, "Brooktrout", notify);
 			BOS_MAN_DEVICE_DETECT_RESULTS results = setup.detect_results as BOS_MAN_DEVICE_DETECT_RESULTS;
 			if (results != null)

@@ -6,7 +6,8 @@ namespace TalriVia
 {
 	/// <summary>
 	/// Runs a device-setup detection (011) to its end, passing its progress to the scan dialog, and
-	/// returns its log and results as xml.
+	/// returns its log and results as xml; a detection that fails (no driver, no board) has found
+	/// nothing, and its error stays in the log.
 	/// </summary>
 	internal static class DEVICE_SCAN
 	{
@@ -36,8 +37,6 @@ namespace TalriVia
 				if (setup.detect_results != null)
 					XmlDoc.AddElement(root, "Results", setup.detect_results.ToString());
 			}
-			if (setup.fb_error != null && setup.fb_error.error_number != 0)
-				throw new ApplicationException(setup.fb_error.error_message);
 			return log;
 		}
 	}

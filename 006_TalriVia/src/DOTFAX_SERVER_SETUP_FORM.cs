@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 
@@ -12,10 +13,10 @@ namespace TalriVia
 	/// </summary>
 	internal class DOTFAX_SERVER_SETUP_FORM : Form
 	{
-		DOTFAX_NET_SERVER_CONFIG config;
+		DOTFAX_COMMUNICATOR_SETTINGS config;
 		TextBox XmlTextBox;
 
-		public DOTFAX_SERVER_SETUP_FORM(DOTFAX_NET_SERVER_CONFIG config)
+		public DOTFAX_SERVER_SETUP_FORM(DOTFAX_COMMUNICATOR_SETTINGS config)
 		{
 			this.config = config;
 			DIALOG_LAYOUT.init(this, "VoIP Fax Server", 12);
@@ -43,10 +44,10 @@ namespace TalriVia
 			{
 				XmlDocument doc = new XmlDocument();
 				doc.LoadXml(XmlTextBox.Text);
-				DOTFAX_NET_SERVER_CONFIG edited = new DOTFAX_NET_SERVER_CONFIG();
+				DOTFAX_COMMUNICATOR_SETTINGS edited = new DOTFAX_COMMUNICATOR_SETTINGS();
 				FB_XML_DESERIALIZER.deserialize_from_xml(edited, new XmlNodeReader(doc.DocumentElement));
-				config.use_porta_fax = edited.use_porta_fax;
-				config.porta_fax_config = edited.porta_fax_config;
+				foreach (FieldInfo field in typeof(DOTFAX_COMMUNICATOR_SETTINGS).GetFields())
+					field.SetValue(config, field.GetValue(edited));
 			}
 			catch (Exception ex)
 			{

@@ -1157,7 +1157,7 @@ namespace TalriVia
 			{
 				public static RESTORE_SYNC rsync = new RESTORE_SYNC();
 				public string original_PortServerUrl;
-				public DOTFAX_NET_SERVER_CONFIG DotFaxServerConfig = new DOTFAX_NET_SERVER_CONFIG();
+				public DOTFAX_COMMUNICATOR_SETTINGS DotFaxServerConfig = new DOTFAX_COMMUNICATOR_SETTINGS();
 				public PORT_SERV(RELOAD_CONFIGS rc, XmlDocument xml_doc, XmlNode File_node_in_global_xml)
 				{
 					if(rc != null && rc.port_server_ps_xml_doc != null)
@@ -1182,7 +1182,7 @@ namespace TalriVia
 				/// The DOTFAX_NET_SERVER section is read into the object once, at load time. Edits
 				/// reach the XML only after UpdateDotFaxNetServerNode has been called.
 				/// </summary>
-				private DOTFAX_NET_SERVER_CONFIG LoadDotFaxNetServerConfig()
+				private DOTFAX_COMMUNICATOR_SETTINGS LoadDotFaxNetServerConfig()
 				{
 					XmlNode xn;
 					if((xn = xml_doc.DocumentElement.SelectSingleNode("DOTFAX_NET_SERVER")) != null)

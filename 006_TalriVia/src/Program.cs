@@ -281,7 +281,7 @@ namespace TalriVia
 		/// Writes the config as FB_XML_DESERIALIZER reads it back, under the DOTFAX_NET_SERVER
 		/// element of the Port Server file.
 		/// </summary>
-		public static XmlDocument serialize_DOTFAX_NET_SERVER_CONFIG(DOTFAX_NET_SERVER_CONFIG cfg)
+		public static XmlDocument serialize_DOTFAX_NET_SERVER_CONFIG(DOTFAX_COMMUNICATOR_SETTINGS cfg)
 		{
 			StringWriter sw = new StringWriter();
 			using (XmlTextWriter xw = new XmlTextWriter(sw))

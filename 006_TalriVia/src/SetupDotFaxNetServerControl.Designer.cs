@@ -127,7 +127,7 @@ namespace TalriVia
             // 
             // SIPRemoteBindingSource
             // 
-            this.SIPRemoteBindingSource.DataMember = "TalriVia.SIPRemote";
+            this.SIPRemoteBindingSource.DataSource = typeof(TalriVia.SIPRemote);
             // 
             // groupBox1
             // 

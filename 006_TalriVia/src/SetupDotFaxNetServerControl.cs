@@ -12,7 +12,7 @@ namespace TalriVia
 
         SetupFaxHardware SFH;
         ACTIVE_SERVICE ps_act_svc_in_setup_mode;
-        DOTFAX_NET_SERVER_CONFIG DotFaxServerConfig;
+        DOTFAX_COMMUNICATOR_SETTINGS DotFaxServerConfig;
         int LicensedPortCount;
         ActionDialog saving_AD;
         int NextAction;

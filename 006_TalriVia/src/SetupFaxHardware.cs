@@ -789,6 +789,10 @@ namespace TalriVia {
 			}
 		}
 
+		// The engine's reading of the product key into its licence parameters; tests hand in
+		// theirs here, the program never changes it.
+		internal static Func<string, StringBuilder, bool> parse_license_params = DIRECT_CASFAX.call_parse_product_key;
+
 		private string get_license_param(string param)
 		{
 			StringBuilder outBuffer = new StringBuilder(4096);
@@ -799,7 +803,7 @@ namespace TalriVia {
 			// The parsed key is a comma list of name=value pairs; for example
 			// "IPFaxPorts=4,FaxPorts=8" gives "4" for IPFaxPorts. An entry without '=' makes
 			// parts[1] throw when its name matches.
-			if (DIRECT_CASFAX.call_parse_product_key(LicenseKey, outBuffer))
+			if (parse_license_params(LicenseKey, outBuffer))
 			{
 				System.String buff = outBuffer.ToString();
 				foreach (String valued_option in buff.Split(comma))
