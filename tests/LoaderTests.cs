@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Xml;
 using Microsoft.Win32;
@@ -21,6 +23,25 @@ namespace TalriVia.Tests
 			string dir = Path.Combine(Path.GetTempPath(), "LoaderTests." + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
 			return dir;
+		}
+
+		/// <summary>
+		/// Writes a loader config whose HttpService section listens on a free port.
+		/// </summary>
+		static string write_http_service_config(string dir, out int port)
+		{
+			Socket probe = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			probe.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+			port = ((IPEndPoint)probe.LocalEndPoint).Port;
+			probe.Close();
+			string cfg_file = Path.Combine(dir, "Loader.xml");
+			File.WriteAllText(cfg_file,
+				"<Configuration><Loader><LoadAsApplication>1</LoadAsApplication></Loader>" +
+				"<HttpService><server_port>" + port + "</server_port><no_user_lookup>true</no_user_lookup>" +
+				"<start_server_on_signal>-1</start_server_on_signal><temp_path>" + Path.Combine(dir, "temp") + "</temp_path>" +
+				"<web_site><virtual_path>/</virtual_path><physical_path>" + dir + "</physical_path></web_site></HttpService>" +
+				"<EventLogService><LogPath>" + Path.Combine(dir, "logs") + "</LogPath></EventLogService></Configuration>");
+			return cfg_file;
 		}
 
 		static XmlElement read_log(string cfg_file)
@@ -55,14 +76,15 @@ namespace TalriVia.Tests
 		[Fact]
 		public void Module_loads_and_unloads_and_the_log_follows()
 		{
-			string cfg_file = Path.Combine(new_temp_dir(), "Loader.xml");
+			int port;
+			string cfg_file = write_http_service_config(new_temp_dir(), out port);
 			with_server(cfg_file, svr =>
 			{
-				int id = svr.module_load(Path.Combine(bin_dir, "TestModule.dll"), "Test module", "", "", LOADER_FILE_TYPE.UNKNOWN);
+				int id = svr.module_load(Path.Combine(bin_dir, "HttpService.dll"), "HTTP service", "", "", LOADER_FILE_TYPE.UNKNOWN);
 				Assert.NotEqual(0, id);
 				XmlNode module = read_log(cfg_file).SelectSingleNode("Module");
 				Assert.Equal("Loaded", module["State"].InnerText);
-				Assert.Contains("test module loaded", module["Output"].InnerText);
+				Assert.Contains(":" + port, module["Output"].InnerText);
 
 				Assert.True(svr.module_unload(id, ""));
 				Assert.Equal("Unloaded", read_log(cfg_file).SelectSingleNode("Module/State").InnerText);
@@ -73,13 +95,15 @@ namespace TalriVia.Tests
 		[Fact]
 		public void Module_whose_init_overlay_returns_an_error_is_not_loaded()
 		{
+			// with no config file HttpService's init_overlay returns CONFIG_FILE_FAILURE
 			string cfg_file = Path.Combine(new_temp_dir(), "Loader.xml");
 			with_server(cfg_file, svr =>
 			{
-				Assert.Equal(0, svr.module_load(Path.Combine(bin_dir, "TestModule.dll"), "Test module", "FAIL", "", LOADER_FILE_TYPE.UNKNOWN));
+				Assert.Equal(0, svr.module_load(Path.Combine(bin_dir, "HttpService.dll"), "HTTP service", "", "", LOADER_FILE_TYPE.UNKNOWN));
 				XmlNode module = read_log(cfg_file).SelectSingleNode("Module");
 				Assert.Equal("Unloaded", module["State"].InnerText);
 				Assert.Equal("1", module["LoadFailed"].InnerText);
+				Assert.Contains("0x" + ((uint)HTTP_SERVICE_MSG_CLASS.CONFIG_FILE_FAILURE).ToString("X8"), module["Output"].InnerText);
 			});
 		}
 

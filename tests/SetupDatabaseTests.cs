@@ -34,15 +34,23 @@ namespace TalriVia.Tests
 			dialogs.Start();
 		}
 
+		// Every form the dialog timer saw, disposed at the end while its owner's font still lives:
+		// Mono does not list a dialog shown with an owner among the owner's OwnedForms.
+		readonly System.Collections.Generic.List<Form> shown = new System.Collections.Generic.List<Form>();
+
 		public void Dispose()
 		{
 			dialogs.Stop();
+			for (int i = shown.Count - 1; i >= 0; i--)
+				shown[i].Dispose();
 		}
 
 		void answer_dialogs(object sender, EventArgs e)
 		{
 			foreach (Form form in Application.OpenForms)
 			{
+				if (!shown.Contains(form))
+					shown.Add(form);
 				if (form.GetType().Name == "MessageBoxForm")
 				{
 					string text = (string)field(form, "msgbox_text");

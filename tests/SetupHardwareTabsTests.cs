@@ -43,9 +43,15 @@ namespace TalriVia.Tests
 			dialogs.Start();
 		}
 
+		// Every form the dialog timer saw, disposed at the end while its owner's font still lives:
+		// Mono does not list a dialog shown with an owner among the owner's OwnedForms.
+		readonly System.Collections.Generic.List<Form> shown = new System.Collections.Generic.List<Form>();
+
 		public void Dispose()
 		{
 			dialogs.Stop();
+			for (int i = shown.Count - 1; i >= 0; i--)
+				shown[i].Dispose();
 			restore_global_xml();
 			SetupFaxHardware.parse_license_params = DIRECT_CASFAX.call_parse_product_key;
 			Program.setup_mode = SETUP_MODE.LocalSDK;
@@ -66,6 +72,8 @@ namespace TalriVia.Tests
 		{
 			foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
 			{
+				if (!shown.Contains(form))
+					shown.Add(form);
 				Action<Form> answer;
 				if (form.GetType().Name == "MessageBoxForm")
 				{

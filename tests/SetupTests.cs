@@ -32,9 +32,15 @@ namespace TalriVia.Tests
 			dialogs.Start();
 		}
 
+		// Every form the dialog timer saw, disposed at the end while its owner's font still lives:
+		// Mono does not list a dialog shown with an owner among the owner's OwnedForms.
+		readonly System.Collections.Generic.List<Form> shown = new System.Collections.Generic.List<Form>();
+
 		public void Dispose()
 		{
 			dialogs.Stop();
+			for (int i = shown.Count - 1; i >= 0; i--)
+				shown[i].Dispose();
 			Environment.SetEnvironmentVariable("CASFAX_DATA_DIR", null);
 			Directory.Delete(dir, true);
 		}
@@ -44,6 +50,8 @@ namespace TalriVia.Tests
 		{
 			foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
 			{
+				if (!shown.Contains(form))
+					shown.Add(form);
 				if (form.GetType().Name == "MessageBoxForm")
 				{
 					messages.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form));
