@@ -20,147 +20,10 @@ namespace TalriVia.Tests
 	/// SetupFaxHardware and calls SetupDialog's own UpdateValidState as a valid licence does. Each
 	/// tab is driven through its controls and handlers and saved its own way (OK, or Apply).
 	/// </summary>
-	public class SetupHardwareTabsTests : IDisposable
+	public class SetupHardwareTabsTests : SetupTabsFixture
 	{
-		static readonly string bin = Path.GetDirectoryName(typeof(SetupDialog).Assembly.Location);
-		readonly string dir = Path.Combine(Path.GetTempPath(), "setuphw_" + Guid.NewGuid().ToString("N"));
-		readonly List<string> messages = new List<string>();
-		readonly System.Windows.Forms.Timer dialogs = new System.Windows.Forms.Timer();
-		// Answers a modal dialog of the given type when it shows.
-		readonly Dictionary<Type, Action<Form>> answers = new Dictionary<Type, Action<Form>>();
-		// Message boxes answered Yes, by their text; the others are closed (No).
-		readonly List<string> yes_to = new List<string>();
-		string global_xml_saved;
-
-		public SetupHardwareTabsTests()
+		public SetupHardwareTabsTests() : base("setuphw_")
 		{
-			Directory.CreateDirectory(dir);
-			Environment.SetEnvironmentVariable("CASFAX_DATA_DIR", Path.Combine(dir, "engine"));
-			File.Copy(Path.Combine(bin, "006_TalriVia.xml"), Path.Combine(dir, "006_TalriVia.xml"));
-			Program.main_xml_cfg_name = Path.Combine(dir, "006_TalriVia.xml");
-			dialogs.Interval = 100;
-			dialogs.Tick += answer_dialogs;
-			dialogs.Start();
-		}
-
-		// Every form the dialog timer saw, disposed at the end while its owner's font still lives:
-		// Mono does not list a dialog shown with an owner among the owner's OwnedForms.
-		readonly System.Collections.Generic.List<Form> shown = new System.Collections.Generic.List<Form>();
-
-		public void Dispose()
-		{
-			dialogs.Stop();
-			for (int i = shown.Count - 1; i >= 0; i--)
-				shown[i].Dispose();
-			restore_global_xml();
-			SetupFaxHardware.parse_license_params = DIRECT_CASFAX.call_parse_product_key;
-			Program.setup_mode = SETUP_MODE.LocalSDK;
-			Environment.SetEnvironmentVariable("CASFAX_DATA_DIR", null);
-			Directory.Delete(dir, true);
-		}
-
-		// Global.xml beside the program lists the server configurations; the test's is there only
-		// while the window reads it.
-		void restore_global_xml()
-		{
-			if (global_xml_saved != null)
-				File.WriteAllText(Path.Combine(bin, "Global.xml"), global_xml_saved);
-			global_xml_saved = null;
-		}
-
-		void answer_dialogs(object sender, EventArgs e)
-		{
-			foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
-			{
-				if (!shown.Contains(form))
-					shown.Add(form);
-				Action<Form> answer;
-				if (form.GetType().Name == "MessageBoxForm")
-				{
-					string text = (string)form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-					messages.Add(text);
-					if (yes_to.Any(t => text.Contains(t)))
-						form.DialogResult = DialogResult.Yes;
-					else
-						form.Close();
-				}
-				else if (form.Visible && answers.TryGetValue(form.GetType(), out answer))
-				{
-					answers.Remove(form.GetType());
-					answer(form);
-				}
-			}
-		}
-
-		static object field(object o, string name)
-		{
-			for (Type t = o.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-				if (f != null)
-					return f.GetValue(o);
-			}
-			throw new MissingFieldException(o.GetType().Name, name);
-		}
-
-		static T control<T>(object owner, string name) where T : Control
-		{
-			return (T)field(owner, name);
-		}
-
-		static object call(object o, string method, params object[] args)
-		{
-			return o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);
-		}
-
-		static void click(object o, string handler)
-		{
-			call(o, handler, o, EventArgs.Empty);
-		}
-
-		static void press(Form form, string button_text)
-		{
-			form.Controls.OfType<Button>().Single(b => b.Text == button_text).PerformClick();
-		}
-
-		/// <summary>
-		/// The setup window on the engine stand-in, with the tabs a licence of these parameters
-		/// shows.
-		/// </summary>
-		SetupDialog open(string license_params)
-		{
-			SetupFaxHardware.parse_license_params = (key, sb) => { sb.Append(license_params); return true; };
-			SetupDialog dlg = new SetupDialog();
-			dlg.Show();
-			Application.DoEvents();
-			call(dlg, "UpdateValidState", true);
-			return dlg;
-		}
-
-		static string[] tab_texts(SetupDialog dlg)
-		{
-			return control<TabControl>(dlg, "CONFIG").TabPages.Cast<TabPage>().Select(t => t.Text).ToArray();
-		}
-
-		static void select(SetupDialog dlg, string tab)
-		{
-			TabControl tabs = control<TabControl>(dlg, "CONFIG");
-			tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(t => t.Text == tab);
-			Application.DoEvents();
-		}
-
-		/// <summary>
-		/// The configuration the engine stand-in holds now.
-		/// </summary>
-		static XmlDocument engine_config()
-		{
-			using (SetupFaxHardware sfh = new SetupFaxHardware())
-			{
-				Assert.True(sfh.OpenConfig(null));
-				XmlDocument xd = new XmlDocument();
-				xd.LoadXml(sfh.DriversConfig.OuterXml);
-				return xd;
-			}
 		}
 
 		static string[] keys(XmlDocument cfg, string driver)
@@ -241,9 +104,7 @@ namespace TalriVia.Tests
 			ps.DocumentElement.AppendChild(ps.ImportNode(Program.serialize_DOTFAX_NET_SERVER_CONFIG(settings).DocumentElement, true));
 			ps.Save(ps_file);
 
-			string global_xml = Path.Combine(bin, "Global.xml");
-			global_xml_saved = File.ReadAllText(global_xml);
-			File.WriteAllText(global_xml, "<Global><ConfigurationFiles><File Enabled=\"1\">" + ps_file + "</File></ConfigurationFiles></Global>");
+			use_global_xml(ps_file);
 			return ps_file;
 		}
 

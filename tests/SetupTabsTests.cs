@@ -15,141 +15,16 @@ namespace TalriVia.Tests
 	/// UpdateValidState with a valid licence, as the Licensing tab does with a good key. Each tab
 	/// is then entered, driven through its controls and handlers, and saved by OK.
 	/// </summary>
-	public class SetupTabsTests : IDisposable
+	public class SetupTabsTests : SetupTabsFixture
 	{
-		static readonly string bin = Path.GetDirectoryName(typeof(SetupDialog).Assembly.Location);
-		readonly string dir = Path.Combine(Path.GetTempPath(), "setuptabs_" + Guid.NewGuid().ToString("N"));
-		readonly List<string> messages = new List<string>();
-		readonly Timer dialogs = new Timer();
-		// Answers a modal dialog of the given type when it shows.
-		readonly Dictionary<Type, Action<Form>> answers = new Dictionary<Type, Action<Form>>();
-		// Message boxes answered Yes, by their text; the others are closed (No).
-		readonly List<string> yes_to = new List<string>();
-		// Global.xml beside the program, as it was before a test pointed it at its own files.
-		string global_xml;
-
-		public SetupTabsTests()
+		public SetupTabsTests() : base("setuptabs_")
 		{
-			Directory.CreateDirectory(dir);
-			Environment.SetEnvironmentVariable("CASFAX_DATA_DIR", Path.Combine(dir, "engine"));
-			File.Copy(Path.Combine(bin, "006_TalriVia.xml"), Path.Combine(dir, "006_TalriVia.xml"));
-			Program.main_xml_cfg_name = Path.Combine(dir, "006_TalriVia.xml");
-			dialogs.Interval = 100;
-			dialogs.Tick += answer_dialogs;
-			dialogs.Start();
-		}
-
-		// Every form the dialog timer saw, disposed at the end while its owner's font still lives:
-		// Mono does not list a dialog shown with an owner among the owner's OwnedForms.
-		readonly System.Collections.Generic.List<Form> shown = new System.Collections.Generic.List<Form>();
-
-		public void Dispose()
-		{
-			dialogs.Stop();
-			for (int i = shown.Count - 1; i >= 0; i--)
-				shown[i].Dispose();
-			if (global_xml != null)
-				File.WriteAllText(Path.Combine(bin, "Global.xml"), global_xml);
-			SetupFaxHardware.parse_license_params = DIRECT_CASFAX.call_parse_product_key;
-			Program.setup_mode = SETUP_MODE.LocalSDK;
-			Environment.SetEnvironmentVariable("CASFAX_DATA_DIR", null);
-			Directory.Delete(dir, true);
-		}
-
-		void answer_dialogs(object sender, EventArgs e)
-		{
-			foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
-			{
-				if (!shown.Contains(form))
-					shown.Add(form);
-				Action<Form> answer;
-				if (form.GetType().Name == "MessageBoxForm")
-				{
-					string text = (string)form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-					messages.Add(text);
-					if (yes_to.Any(t => text.Contains(t)))
-						form.DialogResult = DialogResult.Yes;
-					else
-						form.Close();
-				}
-				else if (form.Visible && answers.TryGetValue(form.GetType(), out answer))
-				{
-					answers.Remove(form.GetType());
-					answer(form);
-				}
-			}
-		}
-
-		static object field(object o, string name)
-		{
-			for (Type t = o.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-				if (f != null)
-					return f.GetValue(o);
-			}
-			throw new MissingFieldException(o.GetType().Name, name);
-		}
-
-		static T control<T>(object owner, string name) where T : Control
-		{
-			return (T)field(owner, name);
-		}
-
-		static object call(object o, string method, params object[] args)
-		{
-			return o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);
-		}
-
-		static void click(object o, string handler)
-		{
-			call(o, handler, o, EventArgs.Empty);
-		}
-
-		/// <summary>
-		/// The setup window on the engine stand-in, with the tabs a licence of these parameters
-		/// shows.
-		/// </summary>
-		SetupDialog open(string license_params)
-		{
-			SetupFaxHardware.parse_license_params = (key, sb) => { sb.Append(license_params); return true; };
-			SetupDialog dlg = new SetupDialog();
-			dlg.Show();
-			Application.DoEvents();
-			call(dlg, "UpdateValidState", true);
-			return dlg;
-		}
-
-		static string[] tab_texts(SetupDialog dlg)
-		{
-			return control<TabControl>(dlg, "CONFIG").TabPages.Cast<TabPage>().Select(t => t.Text).ToArray();
-		}
-
-		static void select(SetupDialog dlg, string tab)
-		{
-			TabControl tabs = control<TabControl>(dlg, "CONFIG");
-			tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(t => t.Text == tab);
-			Application.DoEvents();
 		}
 
 		static void ok(SetupDialog dlg)
 		{
 			control<Button>(dlg, "BUTTON_OK").PerformClick();
 			Application.DoEvents();
-		}
-
-		/// <summary>
-		/// The configuration the engine stand-in holds now.
-		/// </summary>
-		static XmlDocument engine_config()
-		{
-			using (SetupFaxHardware sfh = new SetupFaxHardware())
-			{
-				Assert.True(sfh.OpenConfig(null));
-				XmlDocument xd = new XmlDocument();
-				xd.LoadXml(sfh.DriversConfig.OuterXml);
-				return xd;
-			}
 		}
 
 		static string value(XmlDocument cfg, string key_path, string name)
@@ -294,17 +169,6 @@ namespace TalriVia.Tests
 			// The description comes from the editor's definitions file shipped with 012.
 			Assert.StartsWith("The station identifier", description);
 			Assert.Equal("+1 555 0199", value(engine_config(), "IP_FAX", "csid"));
-		}
-
-		/// <summary>
-		/// Points Global.xml, read from the program's folder, at configuration files of the test.
-		/// </summary>
-		void use_global_xml(params string[] files)
-		{
-			string global = Path.Combine(bin, "Global.xml");
-			global_xml = File.ReadAllText(global);
-			File.WriteAllText(global, "<Global><ConfigurationFiles>"
-				+ string.Concat(files.Select(f => "<File Enabled=\"1\">" + f + "</File>")) + "</ConfigurationFiles></Global>");
 		}
 
 		string write_file(string name, string xml)
