@@ -30,38 +30,29 @@ namespace TalriVia
 
     public enum FILE_VIEW_PROTECT : uint
     {
-        READ_ONLY = 0x02,
         READ_WRITE = 0x04
     }
 
     public enum CREATION_DISPOSITION : uint
     {
-        CREATE_NEW = 1,
-        CREATE_ALWAYS = 2,
-        OPEN_EXISTING = 3,
-        OPEN_ALWAYS = 4
+        OPEN_EXISTING = 3
     }
 
     [Flags]
     public enum FILE_FLAGS_AND_ATTRIBUTES : uint
     {
-        FILE_ATTRIBUTE_NORMAL = 0x00000080,
         FILE_FLAG_OVERLAPPED = 0x40000000
     }
 
     [Flags]
     public enum SHARE_MODE : uint
     {
-        NONE = 0,
-        FILE_SHARE_READ = 1,
-        FILE_SHARE_WRITE = 2
     }
 
     [Flags]
     public enum PIPE_TYPE_MODE : uint
     {
-        PIPE_WAIT = 0,
-        PIPE_NOWAIT = 1
+        PIPE_WAIT = 0
     }
 
     [Flags]

@@ -24,7 +24,6 @@ namespace TalriVia
 
 		public enum ServiceState
 		{
-			STOPPED,
 			STARTED
 		}
 
