@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml;
 using Xunit;
 
@@ -240,6 +241,15 @@ namespace TalriVia.Tests
 			XmlElement rsp = http.api("<HttpService><EventLogService><Bogus/></EventLogService></HttpService>");
 			Assert.Equal("-1", rsp.SelectSingleNode("EventLogService/StatusNum").InnerText);
 			Assert.Contains("Unknown command: Bogus", rsp.SelectSingleNode("EventLogService/Status").InnerText);
+		}
+
+		[Fact]
+		public void Cut_off_api_request_is_answered()
+		{
+			string body;
+			WebHeaderCollection headers;
+			Task<int> answer = Task.Run(() => http.request("POST", "/HttpService.api", "<HttpService><EventLogService><WriteEvent><LogFile>vALog2", out body, out headers));
+			Assert.True(answer.Wait(5000), "no answer to a cut-off request");
 		}
 
 		[Fact]

@@ -436,7 +436,7 @@ namespace TalriVia
                 di.xmlbin_receive = xmlbin_receive;
 
             xml_input.WhitespaceHandling = WhitespaceHandling.None;
-            while (!xml_input.EOF)
+            while (xml_input.ReadState == ReadState.Initial || xml_input.ReadState == ReadState.Interactive)
             {
                 if (xml_input.NodeType != XmlNodeType.Element || xml_input.Depth > 1)
                 {
