@@ -50,9 +50,13 @@ namespace TalriVia.Tests
 				try { request = Encoding.ASCII.GetString(udp.Receive(ref from)); }
 				catch (SocketException) { return; }
 				StringBuilder sb = new StringBuilder("SIP/2.0 200 OK\r\n");
-				foreach (string line in request.Split('\n'))
+				string[] lines = request.Split(new string[] { "\r\n" }, StringSplitOptions.None);
+				// a request whose lines don't end in CRLF is no SIP request: no answer
+				if (Array.Exists(lines, l => l.Contains("\n")))
+					return;
+				foreach (string line in lines)
 					if (line.StartsWith("Via:") || line.StartsWith("From:") || line.StartsWith("To:") || line.StartsWith("Call-ID:") || line.StartsWith("CSeq:"))
-						sb.Append(line.TrimEnd('\r')).Append("\r\n");
+						sb.Append(line).Append("\r\n");
 				sb.Append("User-Agent: loopback-gateway\r\nContent-Length: 0\r\n\r\n");
 				byte[] reply = Encoding.ASCII.GetBytes(sb.ToString());
 				udp.Send(reply, reply.Length, from);

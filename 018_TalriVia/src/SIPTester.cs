@@ -333,7 +333,7 @@ namespace TalriVia
 	/// </summary>
 	class SIP_COM
 	{
-		public StringWriter sip_request = new StringWriter();
+		public StringWriter sip_request = new StringWriter() { NewLine = "\r\n" };
 		public StringWriter sip_response = new StringWriter();
 		public StringWriter sdp = null;
 		private Socket sock = null;
