@@ -152,12 +152,23 @@ namespace TalriVia.Tests
 				both.Value = 3;
 				Assert.Equal(1, both.Value);
 
-				// A remote without its gateway address is refused by the dialog.
+				// A remote without its gateway address is refused and the dialog stays open; the
+				// address then given is taken.
 				// (Pressed after the timer tick, so the tick can answer the message box.)
-				answers[typeof(SIPRemoteForm)] = form => form.BeginInvoke((Action)(() => { press(form, "OK"); press(form, "Cancel"); }));
+				bool stayed_open = false;
+				answers[typeof(SIPRemoteForm)] = form => form.BeginInvoke((Action)(() =>
+				{
+					press(form, "OK");
+					form.BeginInvoke((Action)(() =>
+					{
+						stayed_open = form.Visible;
+						control<TextBox>(form, "GatewayTextBox").Text = "127.0.0.5";
+						press(form, "OK");
+					}));
+				}));
 				click(page, "AddSipRemoteButton_Click");
 				Assert.Contains("Enter the gateway address.", messages);
-				add_remote(page, "127.0.0.5", 2);
+				Assert.True(stayed_open);
 				add_remote(page, "127.0.0.6", 1);
 				DataGridView grid = control<DataGridView>(page, "SIPRemoteGridView");
 				Assert.Equal(2, grid.RowCount);

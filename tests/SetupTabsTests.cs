@@ -294,6 +294,10 @@ namespace TalriVia.Tests
 				databases.Items.Cast<ListViewItem>().Single(i => i.Text == "ServersDb").Selected = true;
 				click(page, "BUTTON_DATABASES_Click");
 				click(page, "BUTTON_HTTP_PROXY_Click");
+				// Change Location to this computer closes the proxy dialog and moves the proxy back here.
+				answers[typeof(HttpProxyDialog)] = form => form.BeginInvoke((Action)(() => call(form, "ChangeIISLinkLabel_LinkClicked", null, null)));
+				answers[typeof(HttpProxyIISLocationDialog)] = form => { ((HttpProxyIISLocationDialog)form).OnThisComputerRadioButton.Checked = true; press(form, "OK"); };
+				click(page, "BUTTON_HTTP_PROXY_Click");
 				ok(dlg);
 				Assert.Equal(DialogResult.OK, dlg.DialogResult);
 			}
@@ -306,6 +310,7 @@ namespace TalriVia.Tests
 			foreach (string f in files.Take(4))
 				Assert.Equal("SERVERS", load(f).SelectSingleNode("//IPFS/Server/ServersDb/Table").InnerText);
 			Assert.Equal("http://127.0.0.1:8085/nsps/nsps.aspx", load(files[4]).SelectSingleNode("//HttpProxyServer/Setup/@Url").Value);
+			Assert.Equal("1", load(files[4]).SelectSingleNode("//HttpProxyServer/Setup/@Local").Value);
 			Assert.DoesNotContain(messages, m => m.Contains("error"));
 		}
 

@@ -46,7 +46,6 @@ namespace TalriVia
 			Button ok = new Button(), cancel = new Button();
 			ok.Text = "OK";
 			cancel.Text = "Cancel";
-			ok.DialogResult = DialogResult.OK;
 			cancel.DialogResult = DialogResult.Cancel;
 			int y = form.ClientSize.Height - margin - 26;
 			cancel.SetBounds(form.ClientSize.Width - margin - 90, y, 90, 26);

@@ -48,6 +48,7 @@ namespace TalriVia
 				FB_XML_DESERIALIZER.deserialize_from_xml(edited, new XmlNodeReader(doc.DocumentElement));
 				foreach (FieldInfo field in typeof(DOTFAX_COMMUNICATOR_SETTINGS).GetFields())
 					field.SetValue(config, field.GetValue(edited));
+				DialogResult = DialogResult.OK;
 			}
 			catch (Exception ex)
 			{

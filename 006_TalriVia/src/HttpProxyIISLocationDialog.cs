@@ -17,7 +17,7 @@ namespace TalriVia
 			OnThisComputerRadioButton.Text = "The HTTP proxy runs on this computer";
 			OnOtherComputerRadioButton = DIALOG_LAYOUT.add_row(this, 1, null, new RadioButton());
 			OnOtherComputerRadioButton.Text = "The HTTP proxy runs on another computer";
-			DIALOG_LAYOUT.add_ok_cancel(this);
+			DIALOG_LAYOUT.add_ok_cancel(this).Click += delegate { DialogResult = DialogResult.OK; };
 		}
 	}
 }

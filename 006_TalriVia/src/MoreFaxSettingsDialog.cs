@@ -41,6 +41,7 @@ namespace TalriVia
 			XmlNode icanfax = SFH.GetDriverNode("IcanFax");
 			foreach (DataGridViewRow row in grid.Rows)
 				SFH.SetRegistryStrValue(icanfax, (string)row.Cells[0].Value, (string)row.Cells[1].Value ?? string.Empty);
+			DialogResult = DialogResult.OK;
 		}
 	}
 }

@@ -63,6 +63,7 @@ namespace TalriVia
 			try
 			{
 				export(SFH, FileTextBox.Text, CommentTextBox.Text);
+				DialogResult = DialogResult.OK;
 			}
 			catch (Exception ex)
 			{

@@ -91,14 +91,16 @@ namespace TalriVia
 			if (Path.GetExtension(file).ToLowerInvariant() == ".xml")
 			{
 				xml_registry_to_import = file;
+				DialogResult = DialogResult.OK;
 				return;
 			}
 			try
 			{
 				if ((rc = read_backup(file)) == null)
-					DialogResult = DialogResult.None;
-				else if (rc.registry_xml_doc != null)
+					return;
+				if (rc.registry_xml_doc != null)
 					SetupFaxHardware.SetLicenseKey(rc.registry_xml_doc, SFH.LicenseKey);
+				DialogResult = DialogResult.OK;
 			}
 			catch (Exception ex)
 			{

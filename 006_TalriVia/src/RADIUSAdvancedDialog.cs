@@ -22,7 +22,7 @@ namespace TalriVia
 			UUIDFormatComboBox = DIALOG_LAYOUT.add_row(this, 2, "UUID format:", new ComboBox());
 			UUIDFormatComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
 			UUIDFormatComboBox.Items.AddRange(new object[] { "0 (RFC 2396)", "1", "2", "3" });
-			DIALOG_LAYOUT.add_ok_cancel(this);
+			DIALOG_LAYOUT.add_ok_cancel(this).Click += delegate { DialogResult = DialogResult.OK; };
 		}
 	}
 }

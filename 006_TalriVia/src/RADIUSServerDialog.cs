@@ -35,6 +35,7 @@ namespace TalriVia
 			}
 			server.host = HostTextBox.Text.Trim() + (PortTextBox.Text.Length > 0 ? ":" + PortTextBox.Text : string.Empty);
 			server.shared_secret = SecretTextBox.Text;
+			DialogResult = DialogResult.OK;
 		}
 	}
 }

@@ -50,6 +50,7 @@ namespace TalriVia
 			Remote.capacity = (uint)CapacityNumericUpDown.Value;
 			Remote.user_name_str = UserTextBox.Text;
 			Remote.password_str = PasswordTextBox.Text;
+			DialogResult = DialogResult.OK;
 		}
 	}
 }

@@ -190,6 +190,8 @@ namespace TalriVia
 			using (HttpProxyDialog hpd = new HttpProxyDialog(SFH.DriversConfig.ps_xml.new_http_proxy, null))
 			{
 				hpd.ShowDialog(this);
+				if (hpd.change_location)
+					SFH.DriversConfig.ps_xml.new_http_proxy.psi.proxy_on_local_iis = true;
 			}
 		}
 	}

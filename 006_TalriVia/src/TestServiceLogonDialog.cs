@@ -16,7 +16,7 @@ namespace TalriVia
 			UserTextBox = DIALOG_LAYOUT.add_row(this, 0, "User:", new TextBox());
 			PasswordTextBox = DIALOG_LAYOUT.add_row(this, 1, "Password:", new TextBox());
 			PasswordTextBox.UseSystemPasswordChar = true;
-			DIALOG_LAYOUT.add_ok_cancel(this);
+			DIALOG_LAYOUT.add_ok_cancel(this).Click += delegate { DialogResult = DialogResult.OK; };
 		}
 	}
 }
