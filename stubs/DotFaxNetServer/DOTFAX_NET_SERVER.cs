@@ -66,7 +66,6 @@ namespace TalriVia
 
 		public readonly string url;
 		public readonly List<FAX> taken_faxes = new List<FAX>();
-		public readonly List<FAX> delivered_faxes = new List<FAX>();
 		Queue<FAX> faxes_to_deliver = new Queue<FAX>();
 		Dictionary<string, CLIENT> clients = new Dictionary<string, CLIENT>();
 		HttpListener listener = new HttpListener();
@@ -543,11 +542,7 @@ namespace TalriVia
 				status.status_delta_bits = FAX_STATUS_DELTA_BITS.MODE_BIT;
 				net_session.ipfs_write_xml(DOTFAX_XML_SERIALIZER.write_object_to_xml_str(status));
 			}
-			if (wait_closed(net_session))
-			{
-				lock (faxes_to_deliver)
-					delivered_faxes.Add(fax);
-			}
+			wait_closed(net_session);
 		}
 
 		/// <summary>

@@ -115,24 +115,15 @@ namespace TalriVia
 			kill(pid, SIGTERM);
 		}
 
-		public void WaitForStatus(ServiceControllerStatus desiredStatus)
-		{
-			WaitForStatus(desiredStatus, TimeSpan.MaxValue);
-		}
-
 		public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
 		{
-			DateTime end = (timeout == TimeSpan.MaxValue) ? DateTime.MaxValue : DateTime.Now + timeout;
+			DateTime end = DateTime.Now + timeout;
 			while (Status != desiredStatus)
 			{
 				if (DateTime.Now >= end)
 					throw new System.ServiceProcess.TimeoutException("Time out has expired and the operation has not been completed.");
 				Thread.Sleep(250);
 			}
-		}
-
-		public void Close()
-		{
 		}
 
 		public void Dispose()

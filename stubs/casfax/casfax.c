@@ -368,18 +368,17 @@ static void remove_dir(const char *dir)
 }
 
 /* ---- engine state: service state, next message handle, queue change counts ---- */
-static struct { long service, auto_startup, next_handle, change[NQ]; } st;
+static struct { long service, next_handle, change[NQ]; } st;
 
 static void load_state(void)
 {
 	FILE *f = fopen(path("state"), "r");
 	st.service = SERVICE_STOPPED;
-	st.auto_startup = 0;
 	st.next_handle = 1;
 	memset(st.change, 0, sizeof st.change);
 	if (f) {
-		if (fscanf(f, "service=%ld auto_startup=%ld next_handle=%ld changes=%ld %ld %ld %ld %ld", &st.service,
-			&st.auto_startup, &st.next_handle, &st.change[0], &st.change[1], &st.change[2], &st.change[3], &st.change[4]) != 8)
+		if (fscanf(f, "service=%ld next_handle=%ld changes=%ld %ld %ld %ld %ld", &st.service,
+			&st.next_handle, &st.change[0], &st.change[1], &st.change[2], &st.change[3], &st.change[4]) != 7)
 			st.service = SERVICE_STOPPED;
 		fclose(f);
 	}
@@ -388,8 +387,8 @@ static void load_state(void)
 static void save_state(void)
 {
 	char s[256];
-	snprintf(s, sizeof s, "service=%ld\nauto_startup=%ld\nnext_handle=%ld\nchanges=%ld %ld %ld %ld %ld\n", st.service,
-		st.auto_startup, st.next_handle, st.change[0], st.change[1], st.change[2], st.change[3], st.change[4]);
+	snprintf(s, sizeof s, "service=%ld\nnext_handle=%ld\nchanges=%ld %ld %ld %ld %ld\n", st.service,
+		st.next_handle, st.change[0], st.change[1], st.change[2], st.change[3], st.change[4]);
 	write_file(path("state"), s);
 }
 
@@ -553,10 +552,7 @@ static unsigned long write_config_settings(const elem *root, const elem *cmd, bu
 
 static unsigned long start_service(const elem *root, const elem *cmd, buf *body)
 {
-	elem c;
 	st.service = SERVICE_RUNNING;
-	if (find_child(root, "SERVICE_AUTO_STARTUP", &c))
-		st.auto_startup = 1;
 	return 0;
 }
 
@@ -568,7 +564,6 @@ static unsigned long stop_service(const elem *root, const elem *cmd, buf *body)
 
 static unsigned long service_auto_startup(const elem *root, const elem *cmd, buf *body)
 {
-	st.auto_startup = 1;
 	return 0;
 }
 
