@@ -416,7 +416,12 @@ namespace TalriVia
           wait_status_change_event.WaitOne();
           Monitor.Enter(this);
         } 
-        catch {} // Any exceptions, probably thread aborted thread.
+        catch { // Any exceptions, probably thread aborted thread.
+          // The monitor may have been released when the exception arose; it is held again before
+          // the next pass.
+          try { Monitor.Exit(this); } catch(SynchronizationLockException) {}
+          Monitor.Enter(this);
+        }
         finally {port.fax_status.status_delta_bits = 0;}
       }
       show.line_write("thread_func EXIT");
@@ -461,7 +466,8 @@ namespace TalriVia
         DOTFAX_W32_IMPORTS.fax_comm_close(fci_ptr, fc_ptr);
         fc_ptr = IntPtr.Zero;
       }
-      wait_status_change_event.SafeWaitHandle = null;
+      if(wait_status_change_event != null)
+        wait_status_change_event.SafeWaitHandle = null;
       INTEROP_UTIL.free_unmanaged_data(ref fax_status_ptr);
       port.fax_status = null;
       port.fax_comm = null;
@@ -765,6 +771,7 @@ namespace TalriVia
       } catch {
         if(port_list_arr != null) 
         ports = (DOTFAX_DIRECT_PORT[])port_list_arr.ToArray(typeof(DOTFAX_DIRECT_PORT));
+        throw;
       }
     }
     
