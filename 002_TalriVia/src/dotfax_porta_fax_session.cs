@@ -710,6 +710,7 @@ namespace TalriVia
 			// Rejecting sets the holdup mode, then status is polled every 10 ms until the session
 			// terminates, so the release happens whenever the native side asks for it.
 			holdup_mode = HOLDUP_MODE.REJECT; mode |= DOTFAX_PORTA_FAX_SESSION_MODE.HOLDUP_MODE_VALID_MASK;
+			check_and_release_holdup();
 			do
 			{
 				update_status(); Thread.Sleep(10);
