@@ -282,7 +282,7 @@ namespace TalriVia
 				}
 
 				// Make port available if it has not been closed or sending already
-				if (capable_free_list_node.List == null)
+				if (capable_free_list_node.List == null && (mode & DOTFAX_COMMUNICATOR_PORT_MODE.CLOSE) == 0)
 				{
 					insert_in_capable_list();
 
@@ -1075,6 +1075,9 @@ namespace TalriVia
 			{
 				// Cleared before the driver starts, so status callbacks from the new fax are not
 				// ignored.
+				more_send_pages = true;
+				buffered_page_sizes.Clear();
+				first_buffered_page = 0;
 				fax_all_done = false;
 				if (direct_port != null)
 				{
