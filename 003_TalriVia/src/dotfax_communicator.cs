@@ -621,6 +621,47 @@ namespace TalriVia
 			catch (Exception exception)
 			{
 				FB_ERROR error = DOTFAX.get_fb_error_from_exception(exception);
+				// uninit returns at once while running is false, so what the load opened is shut down
+				// here; doing_uninit lets the direct port threads leave so that close can join them.
+				DOTFAX.doing_uninit = true;
+				DOTFAX_COMMUNICATOR_INTEROP.INIT_OVERLAY_DISPLAY_PROC_UNMANAGED_CALLBACK cleanup_callback = new DOTFAX_COMMUNICATOR_INTEROP.INIT_OVERLAY_DISPLAY_PROC_UNMANAGED_CALLBACK(init_overlay_display_proc_unmanaged);
+				try
+				{
+					foreach (DOTFAX_COMMUNICATOR_PORT port in port_list)
+					{
+						port.close();
+						if (port.is_net_port)
+							port.show.close();
+					}
+				}
+				catch { }
+				if (net_client != null)
+				{
+					try { net_client.close(); }
+					catch { }
+					net_client = null;
+				}
+				if (direct != null)
+				{
+					try { direct.uninit_dotfax_direct(); }
+					catch { }
+					direct = null;
+				}
+				if (driver_list != null)
+				{
+					foreach (DOTFAX_COMMUNICATOR_DRIVER driver in driver_list)
+					{
+						try { driver.uninit(cleanup_callback); }
+						catch { }
+					}
+					driver_list = null;
+				}
+				if (dotfax_porta_fax != null)
+				{
+					try { dotfax_porta_fax.uninit(); }
+					catch { }
+					dotfax_porta_fax = null;
+				}
 				running = false;
 				init_done_callback(error);
 			}
