@@ -5,6 +5,7 @@ using System.IO;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Text;
+using System.Security;
 
 namespace TalriVia
 {
@@ -97,7 +98,7 @@ namespace TalriVia
 			{
 				foreach (XmlAttribute xa in n.Attributes)
 				{
-					r = r + " " + xa.Name + "=\"" + xa.Value + "\"";
+					r = r + " " + xa.Name + "=\"" + SecurityElement.Escape(xa.Value) + "\"";
 				} // foreach
 			} // if
 			return r;
@@ -131,7 +132,7 @@ namespace TalriVia
 								{
 									s.Append( "\r\n");
 								}
-								s.Append( n.FirstChild.Value.Trim());
+								s.Append( SecurityElement.Escape(n.FirstChild.Value.Trim()));
 								if (n.FirstChild.Value.Length > 80)
 								{
 									s.Append( "\r\n" + Pad.Substring( 0, Depth));
@@ -157,7 +158,7 @@ namespace TalriVia
 											s.Append( Pad.Substring( 0, Depth) + "<" + GetNameAndAttributes(x) + ">");
 											// Written as stored, unlike the trimmed text at the
 											// outer level.
-											s.Append( x.FirstChild.Value);
+											s.Append( SecurityElement.Escape(x.FirstChild.Value));
 											s.Append( "</" + x.Name + ">\r\n");
 										}
 										else
@@ -171,7 +172,7 @@ namespace TalriVia
 									{	// This is a child node, but it is a text element with
 										//   no children of its own,
 										//  so put its name and text on the same line.
-										string t = x.Value.Trim();	// No blank lines.
+										string t = SecurityElement.Escape(x.Value.Trim());	// No blank lines.
 										s.Append( Pad.Substring( 0, Depth) + t);
 										if (t[t.Length -1] != '\n')
 										{
@@ -204,7 +205,7 @@ namespace TalriVia
 						s.Append( "<?" + n.Name + " " + n.Value + "?>\r\n");
 						break;
 					case XmlNodeType.Text: // Handle Text nodes.
-						string w = n.Value.Trim();	// No blank lines.
+						string w = SecurityElement.Escape(n.Value.Trim());	// No blank lines.
 						s.Append( Pad.Substring( 0, Depth) + w);
 						if (w[w.Length -1] != '\n')
 						{
