@@ -392,12 +392,12 @@ namespace TalriVia
 			private INTERFACE_TYPE get_interface_type(XmlNode node)
 			{
 				// An empty SqlServer means SQLCE, and an unparseable DbType means MSSQL. The
-				// internal provider DLL maps to ExternalProvider.
+				// provider DLLs other than RADIUS and the internal one map to ExternalProvider.
 				if(!string.IsNullOrEmpty(db_provider))
 				{
 					if(db_provider.IndexOf(DB_PROVIDER_DLL_RADIUS, StringComparison.OrdinalIgnoreCase) >= 0)
 						return INTERFACE_TYPE.RADIUS;
-					if(string.Compare(db_provider, DB_PROVIDER_DLL_INTERNAL, true) == 0)
+					if(string.Compare(db_provider, DB_PROVIDER_DLL_INTERNAL, true) != 0)
 						return INTERFACE_TYPE.ExternalProvider;
 				}
 
