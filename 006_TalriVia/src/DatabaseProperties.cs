@@ -670,6 +670,17 @@ namespace TalriVia
 			{
 				DRIVERS_CONFIG.PORT_SERVER_DB.INTERFACE_TYPE orig_db_interface = working_db.db_interface_type;
 				working_db.db_interface_type = interface_type_from_gui_selection();
+				if ( working_db.db_interface_type == DRIVERS_CONFIG.PORT_SERVER_DB.INTERFACE_TYPE.Multi )
+				{
+					// The mixed-values entry keeps each store's own interface. Only SQL stores
+					// take the settings shown on the SQL panel.
+					working_db.db_interface_type = orig_db_interface;
+					if ( orig_db_interface == DRIVERS_CONFIG.PORT_SERVER_DB.INTERFACE_TYPE.RADIUS
+						|| orig_db_interface == DRIVERS_CONFIG.PORT_SERVER_DB.INTERFACE_TYPE.ExternalProvider )
+					{
+						continue;
+					}
+				}
 				switch ( working_db.db_interface_type )
 				{
 					default:
