@@ -171,7 +171,7 @@ namespace TalriVia
 
 					// A nonzero handle means the service already exists and is reconfigured in
 					// place; otherwise it falls through to CreateService.
-					if (schService.ToUInt32() > 0)
+					if (schService != UIntPtr.Zero)
 					{
 						// The 1 passed for error control is the same value as ServiceError.Normal.
 						if (!(config_worked = ChangeServiceConfig(schService,
@@ -226,7 +226,7 @@ namespace TalriVia
 								service_display_name,                    // service name to display
 								ServiceAccessRights.AllAccess,           // desired access
 								Win32SCManager.ServiceControlType.Win32OwnProcess,   // service type
-								Win32SCManager.ServiceStartType.AutoStart,           // start type
+								svc_start,                                           // start type
 								Win32SCManager.ServiceError.Normal,                  // error control type
 								service_executable,                      // service's binary
 								null,                                    // no load ordering group
