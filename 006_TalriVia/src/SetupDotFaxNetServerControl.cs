@@ -61,7 +61,7 @@ namespace TalriVia
 
         public void UpdateDotFaxNetServerSettings()
         {
-            // With no rows, the existing sip_remotes_array is left as it was.
+            // With no rows, sip_remotes_array becomes an empty array.
             if (SIPRemoteGridView.RowCount > 0)
             {
                 // AllowUserToAddRows is false, so RowCount equals the number of bound items and
@@ -75,6 +75,10 @@ namespace TalriVia
                     remotes[i++] = R.Remote;
                 }
                 DotFaxServerConfig.porta_fax_config.sip_remotes_array = remotes;
+            }
+            else
+            {
+                DotFaxServerConfig.porta_fax_config.sip_remotes_array = new PORTA_FAX_SIP_REMOTE[0];
             }
             // When registration is off, only the flag is cleared and the registrar strings keep
             // their old values.
