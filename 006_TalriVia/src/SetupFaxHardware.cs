@@ -387,6 +387,9 @@ namespace TalriVia {
             catch (System.Exception e)
             {
                 FaxExceptionDialog.ShowDialog(e);
+				// Only a failed write (step 2, after which NextAction is 3) ends the sequence.
+				if (this.NextAction == 3)
+					abort = true;
 				next_function = "Error";
             }
 
@@ -894,7 +897,7 @@ namespace TalriVia {
 						{
 							// InstallHome comes from the board software registry; when it is
 							// absent or empty the path under the fax utilities directory is used.
-							boston_path = brk_sftware.GetValue("InstallHome").ToString();
+							boston_path = Convert.ToString(brk_sftware.GetValue("InstallHome"));
 						}
 						if (!String.IsNullOrEmpty(boston_path))
 						{
