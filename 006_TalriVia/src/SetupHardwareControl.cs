@@ -140,11 +140,11 @@ namespace TalriVia
     {
       try
       {
-        if (ignoreCheckChanges || isChecked)
+        if (isChecked)
         {
           SFH.AddDriverConfig(driverType);          
         }
-        else
+        else if (!ignoreCheckChanges)
         {
           SFH.DeleteDriverConfig(driverType);        
         }
