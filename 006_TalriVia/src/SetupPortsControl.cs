@@ -443,7 +443,9 @@ namespace TalriVia
 					string prefix;
 					GetDetailsData(portRecord, out allowReceive, out allowSend, out csid, out prefix);
 					CSID.Text = csid;
+					CSID.Modified = false;
 					PREFIX.Text = prefix;
+					PREFIX.Modified = false;
 					ALLOW_RECEIVE.CheckState = allowReceive ? CheckState.Checked : CheckState.Unchecked;
 					ALLOW_SEND.CheckState = allowSend ? CheckState.Checked : CheckState.Unchecked;
 					PREFIX.BackColor = SystemColors.Window;
@@ -654,12 +656,15 @@ namespace TalriVia
 
 		private void CSID_Leave(object sender, EventArgs e)
 		{
-			UpdateSelectedRows("CSID");
+			// The differing values of several ports (Info background) stay unless the box was edited.
+			if (CSID.BackColor != SystemColors.Info || CSID.Modified)
+				UpdateSelectedRows("CSID");
 		}
 
 		private void PREFIX_Leave(object sender, EventArgs e)
 		{
-			UpdateSelectedRows("PREFIX");
+			if (PREFIX.BackColor != SystemColors.Info || PREFIX.Modified)
+				UpdateSelectedRows("PREFIX");
 		}
 
 		private void MENUITEM_UP_Click(object sender, EventArgs e)
