@@ -402,6 +402,8 @@ public   class FB_ASP_NET_WORKER_REQUEST : SimpleWorkerRequest
                     SendResponseFromMemory(buffer, bytes);
 
                     bytesToRead -= bytes;
+                    if (bytes == 0)
+                        break;
 
                     // The loop stops if a read returns 0, because bytesToRead then stays the same
                     // and the next pass would spin.
