@@ -133,6 +133,21 @@ namespace TalriVia
                     "Web App",
                     string.Format("Error creating ApplicationHost for Web App: {0}",name),
                     e);
+                // A host that was created but failed to start is discarded and its domain
+                // unloaded, so the next request creates a new host.
+                FB_ASP_NET_HOST failed_host = asp_net_host;
+                asp_net_host = null;
+                asp_net_host_events = null;
+                if (failed_host != null)
+                {
+                    try
+                    {
+                        AppDomain.Unload(failed_host.app_domain);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
             }
             return false;
         }
@@ -148,7 +163,10 @@ namespace TalriVia
                 "ApplicationHost idle for {0} msecs. Stopping Web App: {1}", 
                 idle_msecs, 
                 name);
-            stop();
+            lock (this)
+            {
+                stop();
+            }
         }
         
         // this is called when the underlying application
