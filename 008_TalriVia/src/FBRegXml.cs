@@ -389,7 +389,7 @@ namespace TalriVia
         }
 
         /// <summary>
-        /// In Add mode the check is against a subkey of that name, not a value, before writing.
+        /// In Add mode the value is written only when no value of that name exists yet.
         /// Delete and DeleteAll remove the named value, except the default value "@".
         /// </summary>
         private void WriteSettingToRegistry(FBRegistryKey rkey, ref string Name, ref string Type, string Value)
@@ -400,14 +400,9 @@ namespace TalriVia
             {
                 case Mode.Add:
                 {
-                    kValue = (FBRegistryKey) rkey.OpenSubKey(Name);
-                    if (kValue == null)
+                    if (Array.IndexOf(rkey.GetValueNames(), Name == "@" ? string.Empty : Name) < 0)
                     {
                         ModifyWriteToRegistry(rkey, ref Name, ref Type, Value);
-                    }
-                    else
-                    {
-                        kValue.Close();
                     }
                     break;
                 }
@@ -482,26 +477,30 @@ namespace TalriVia
         }
 
         /// <summary>
-        /// Splits the decoded bytes at each zero byte, so consecutive zeros add empty strings to
-        /// the list; the two trailing zero bytes written on export therefore come back as extra
-        /// empty entries. Each byte is converted to a char on its own, so multi-byte UTF-8
-        /// characters do not round-trip.
+        /// Drops the two trailing zero bytes written on export, decodes the rest as UTF-8 and
+        /// splits it at each NUL character, so consecutive NULs add empty strings to the list.
         /// </summary>
         private ArrayList FromBase64ToArrayList(ref string Value)
         {
             byte[] Buffer = Convert.FromBase64String(Value);
+            int Length = Buffer.Length;
+            if (Length >= 2 && Buffer[Length - 1] == 0 && Buffer[Length - 2] == 0)
+            {
+                Length -= 2;
+            }
+            string Text = new UTF8Encoding().GetString(Buffer, 0, Length);
             ArrayList Strings = new ArrayList();
             string str = string.Empty;
-            for (int i = 0; i < Buffer.Length; i++)
+            for (int i = 0; i < Text.Length; i++)
             {
-                if (Buffer[i] == 0)
+                if (Text[i] == '\0')
                 {
                     Strings.Add(str);
                     str = string.Empty;
                 }
                 else
                 {
-                    str += Convert.ToChar(Buffer[i]);
+                    str += Text[i];
                 }
             }
 
@@ -812,12 +811,12 @@ namespace TalriVia
                 string Root = GetRoot(cNode, ref AtRoot);
                 if (Root != "")
                 {
-                    // Once nesting was descended, the split limit is 3, so everything after the
-                    // second backslash stays in the third part and is not used. Example:
-                    // "HKEY_CURRENT_USER\A\B" opens only subkey "A".
-                    string[] RootKey = Root.Split(@"\".ToCharArray(), AtRoot ? 3 : 2);
+                    // Once nesting was descended, the root key has its own element, so the parent
+                    // of the RegBase path is opened. Example: "HKEY_CURRENT_USER\A\B" opens
+                    // subkey "A".
+                    string[] RootKey = Root.Split(@"\".ToCharArray(), 2);
                     string RootNodeName = RootKey[0];
-                    string SubKey = RootKey[1];
+                    string SubKey = AtRoot ? RootKey[1].Substring(0, Math.Max(RootKey[1].LastIndexOf('\\'), 0)) : RootKey[1];
 
                     switch (RootNodeName)
                     {
@@ -1232,7 +1231,7 @@ namespace TalriVia
                 }
                 if (Name != "@")
                 {
-                    Name = "\"" + Name + "\"";
+                    Name = "\"" + Name.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
                 }
 
                 switch (Type)
@@ -1267,10 +1266,15 @@ namespace TalriVia
                     {
                         try
                         {
-                            // Multi-string data is copied as the raw base64-decoded bytes under
-                            // the hex(7) tag.
+                            // Multi-string data is re-encoded as UTF-16 strings, each NUL
+                            // terminated, with a closing NUL, under the hex(7) tag.
                             Prefix = Name + "=hex(7):";
-                            Buffer = Convert.FromBase64String(Value);
+                            StringBuilder Text = new StringBuilder();
+                            foreach (string str in FromBase64ToArrayList(ref Value))
+                            {
+                                Text.Append(str).Append('\0');
+                            }
+                            Buffer = Encoding.Unicode.GetBytes(Text.Append('\0').ToString());
                             WriteAsHexText(ref writer, ref Prefix, ref Buffer, Buffer.Length);
                         }
                         catch
@@ -1282,9 +1286,9 @@ namespace TalriVia
                     {
                         try
                         {
-                            // Only backslashes are escaped here. Example: C:\a is written as
-                            // "C:\\a".
-                            writer.WriteLine(Name + "=\"" + Value.Replace("\\", "\\\\") + "\"");
+                            // Backslashes and double quotes are escaped here. Example: C:\a is
+                            // written as "C:\\a".
+                            writer.WriteLine(Name + "=\"" + Value.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
                         }
                         catch
                         {
