@@ -21,6 +21,24 @@ namespace TalriVia
 
         uint lock_count = 0;
 
+        [StructLayout(LayoutKind.Sequential)]
+        struct MEMORY_BASIC_INFORMATION
+        {
+            public IntPtr BaseAddress;
+            public IntPtr AllocationBase;
+            public uint AllocationProtect;
+            public IntPtr RegionSize;
+            public uint State;
+            public uint Protect;
+            public uint Type;
+        }
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        static extern UIntPtr VirtualQuery( IntPtr lpAddress,
+            out MEMORY_BASIC_INFORMATION lpBuffer, UIntPtr dwLength );
+
+        long view_size = 0;
+
         void map_view_of_file( ACCESS_TYPES file_mapping_access )
         {
             file_offset = 0;
@@ -30,6 +48,13 @@ namespace TalriVia
                 == IntPtr.Zero ) {
                 FB_EXCEPTION.throw_fb_win32_last_error_exception("MapViewOfFile");
             }
+
+            MEMORY_BASIC_INFORMATION mbi;
+            if ( VirtualQuery( file_mapping_ptr, out mbi,
+                (UIntPtr)(uint)Marshal.SizeOf(typeof(MEMORY_BASIC_INFORMATION)) ) == UIntPtr.Zero ) {
+                FB_EXCEPTION.throw_fb_win32_last_error_exception("VirtualQuery");
+            }
+            view_size = mbi.RegionSize.ToInt64();
         }
 
         public void create( int existing_win32_file_handle,
@@ -131,6 +156,10 @@ namespace TalriVia
                     dest_char = '\0';
                 } else {
                     dest_char = string_to_write[source_indx];
+                }
+
+                if ( Marshal.SizeOf(typeof(uint)) + (long)file_offset + increment > view_size ) {
+                    FB_EXCEPTION.throw_fb_exception("write exceeds shared memory size");
                 }
 
                 if ( do_unicode ) {
