@@ -268,7 +268,7 @@ namespace TalriVia
             string s = "<" + n.Name;
             if (n.Attributes.Count > 0) {
                 foreach (System.Xml.XmlAttribute a in n.Attributes)
-                    s += " " + a.Name + "=\"" + a.Value + "\"";
+                    s += " " + a.Name + "=\"" + a.Value.Replace("&", "&amp;").Replace("<", "&lt;").Replace("\"", "&quot;") + "\"";
             }
             if (close)
                 s += "/>";
@@ -376,7 +376,11 @@ namespace TalriVia
                         char c = str[i];
                         // Control characters below 32 become hex character references, e.g. a tab
                         // (9) becomes "&#x9;".
-                        if (c >= 32)
+                        if (c == '&')
+                            sb.Append("&amp;");
+                        else if (c == '<')
+                            sb.Append("&lt;");
+                        else if (c >= 32)
                             sb.Append(c);
                         else {
                             sb.Append("&#x");
@@ -392,7 +396,11 @@ namespace TalriVia
                         using (var sw = new System.IO.StreamWriter(path, false, System.Text.Encoding.UTF8, 8192)) {
                             for (int i = 0; i < length; ++i) {
                                 char c = str[i];
-                                if (c >= 32)
+                                if (c == '&')
+                                    sw.Write("&amp;");
+                                else if (c == '<')
+                                    sw.Write("&lt;");
+                                else if (c >= 32)
                                     sw.Write(c);
                                 else {
                                     sw.Write("&#x");
