@@ -531,6 +531,9 @@ namespace TalriVia
                             XmlIn.Depth == startDepth) //This is a duplicate test
                             endOut = true;
                         break;
+                    case XmlNodeType.CDATA:
+                        xOut.WriteCData(XmlIn.Value);
+                        break;
                     case XmlNodeType.Text:
                         xOut.WriteString(XmlIn.Value);
                         break;
