@@ -1058,6 +1058,17 @@ namespace TalriVia
                                                 break;
                                             }
 
+                                        case "BOOL":
+                                        case "R8":
+                                        case "CY":
+                                        case "BINARY":
+                                        case "VARBINARY":
+                                        case "LONGVARBINARY":
+                                            {
+                                                row.Add(reader.GetValue(i));
+                                                break;
+                                            }
+
                                         default:
                                             throw new Exception("Unhandled type: " + field_type);
                                     }
