@@ -51,10 +51,9 @@ namespace TalriVia {
 				for (int i = 0; i < Request.AttributeCount; i++)
 				{
 					Request.MoveToAttribute(i);
-					// Attribute values are copied into the file unescaped, so quotes or ampersands
-					// in them are written as they are.
+					// Attribute values are escaped before being copied into the file.
 					Attribs=Attribs + " " + Request.Name + "=";
-					Attribs=Attribs +"\"" + Request.Value + "\"";
+					Attribs=Attribs +"\"" + Request.Value.Replace("&", "&amp;").Replace("\"", "&quot;").Replace("<", "&lt;") + "\"";
 				
 					if (Response != null)
 					{
@@ -174,6 +173,9 @@ namespace TalriVia {
 						break;
 					case XmlNodeType.EndElement:
 						XmlText.WriteEndElement();
+						break;
+					case XmlNodeType.CDATA:
+						XmlText.WriteCData(Request.Value);
 						break;
 					case XmlNodeType.Text:
 						XmlText.WriteString(Request.Value);
