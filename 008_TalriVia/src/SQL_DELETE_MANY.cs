@@ -23,6 +23,8 @@ namespace TalriVia
     {
         public override void delete(string table_name, string where_str)
         {
+            if (m_sb.Length > 0)
+                m_sb.Append("; ");
             m_sb.Append("DELETE FROM ");
             m_sb.Append(table_name);
             m_sb.Append(" WHERE ");
