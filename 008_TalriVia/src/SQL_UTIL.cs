@@ -816,6 +816,7 @@ namespace TalriVia
                     current_cmd = null;
                     while (dr.Read())
                     {
+                        if (dr.IsDBNull(0)) continue;
                         if (constraints == null) constraints = new List<string>();
                         constraints.Add(dr.GetString(0));
                     }
@@ -1679,6 +1680,15 @@ namespace TalriVia
                                         break;
                                     case "image":
                                         fields.Add("Image");
+                                        break;
+                                    case "bit":
+                                    case "float":
+                                    case "real":
+                                    case "money":
+                                    case "smallmoney":
+                                    case "binary":
+                                    case "varbinary":
+                                        fields.Add(dr.GetValue(i));
                                         break;
                                     default:
                                         throw new Exception("Unhandled type: " + type_name);
