@@ -24,6 +24,7 @@ namespace TalriVia
 		public int section_depth;
 
 		public MemoryStream ms;
+		private Encoding writer_encoding;
 
 		public XML_TEXT_TAGLIST ()
 			: this ((Encoding)null)
@@ -32,16 +33,19 @@ namespace TalriVia
 		public XML_TEXT_TAGLIST (Encoding encoding)
 		{
 			xml_text_writer = new XmlTextWriter (ms = new MemoryStream (256), encoding);
+			writer_encoding = (encoding == null ? Encoding.UTF8 : encoding);
 			section_depth = 0;
 		}
 		public XML_TEXT_TAGLIST (int memory_stream_capacity, Encoding encoding)
 		{
 			xml_text_writer = new XmlTextWriter (ms = new MemoryStream (memory_stream_capacity), encoding);
+			writer_encoding = (encoding == null ? Encoding.UTF8 : encoding);
 			section_depth = 0;
 		}
 		public XML_TEXT_TAGLIST (MemoryStream memory_stream, Encoding encoding)
 		{
 			xml_text_writer = new XmlTextWriter (ms = memory_stream, encoding);
+			writer_encoding = (encoding == null ? Encoding.UTF8 : encoding);
 			section_depth = 0;
 		}
 		/// <summary>
@@ -166,7 +170,7 @@ namespace TalriVia
 
 		public string GetText ()
 		{
-			return GetText (Encoding.Default);
+			return GetText (writer_encoding);
 		}
 
 		public XmlTextReader GetXmlTextReader ()
