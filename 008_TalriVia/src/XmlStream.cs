@@ -142,8 +142,9 @@ namespace TalriVia
                                         // switch then runs again on the current node instead of
                                         // calling Read, which would skip that node.
                                         XmlOut.WriteEndElement();
-                                        // the reader already stands on the node after this element
-                                        reprocess=true;
+                                        // the reader already stands on the node after this element,
+                                        // unless that node is the root's end tag
+                                        reprocess=!(XmlIn.NodeType == XmlNodeType.EndElement && XmlIn.Name==topLevelString && XmlIn.Depth==0);
                                         break;
                                     }
                                 }
@@ -154,6 +155,9 @@ namespace TalriVia
                                 break;
                             case XmlNodeType.EndElement:
                                 XmlOut.WriteEndElement();
+                                break;
+                            case XmlNodeType.CDATA:
+                                XmlOut.WriteCData(XmlIn.Value);
                                 break;
                             case XmlNodeType.Text:
                                 XmlOut.WriteString(XmlIn.Value);
@@ -166,6 +170,8 @@ namespace TalriVia
                                 break;
                         }
                     } while(reprocess);
+                    if (XmlIn.NodeType == XmlNodeType.EndElement && XmlIn.Name==topLevelString && XmlIn.Depth==0)
+                        break;
                 }
             }
             // This closes the root start tag written before the loop. It runs whether the loop
@@ -214,6 +220,7 @@ namespace TalriVia
         }
 
         public XmlSmartStream(string FileName) {
+            IsFileStorage = true;
             Storage = new FileStream(FileName, FileMode.Create);
         }
 
@@ -403,6 +410,9 @@ namespace TalriVia
                     break;
                 case XmlNodeType.EndElement:
                     Xml.WriteEndElement();
+                    break;
+                case XmlNodeType.CDATA:
+                    Xml.WriteCData(Resp.Value);
                     break;
                 case XmlNodeType.Text:
                     Xml.WriteString(Resp.Value);
@@ -613,7 +623,7 @@ namespace TalriVia
         /// </summary>
         private void addElementToHash(Hashtable thisTable, string elementName, object elementValue) {
             if(thisTable.ContainsKey(elementName)) {
-                if(thisTable[elementName].GetType()==typeof(ArrayList)) {
+                if(thisTable[elementName]!=null && thisTable[elementName].GetType()==typeof(ArrayList)) {
                     object o2=getTextOrHash(elementValue);
                     ((ArrayList)thisTable[elementName]).Add(o2);
                 } else {
@@ -688,6 +698,7 @@ namespace TalriVia
                                 // The decoded text is stored under the element's own name inside
                                 // the attribute table.
                                 tmp.Add(elementName, System.Text.Encoding.UTF8.GetString(TempStr.GetBuffer(), 0, (int)TempStr.Length));
+                                break;
                             }
                         }
                     } catch(Exception exception) {
@@ -758,7 +769,7 @@ namespace TalriVia
             ReadHashtable(thisTable, "root", this.Name, 0);
             if(thisTable.Count==1) {
                 foreach (DictionaryEntry o in thisTable) {
-                    if(o.Value.GetType()==typeof(Hashtable)) {
+                    if(o.Value!=null && o.Value.GetType()==typeof(Hashtable)) {
                         thisTable=(Hashtable)o.Value;
                     }
                 }
@@ -862,8 +873,11 @@ namespace TalriVia
                     else {
                         if(this.IsEmptyElement)
                             thisNode.AppendChild(thisNode.OwnerDocument.CreateElement(this.Name));
-                        else
-                            thisNode.AppendChild(ReadXmlNode(thisNode.OwnerDocument.CreateElement(this.Name), this.Name, this.Depth)); // return Sub table
+                        else {
+                            XmlNode childNode=thisNode.OwnerDocument.CreateElement(this.Name);
+                            ReadXmlNode(childNode, this.Name, this.Depth); // return Sub table
+                            thisNode.AppendChild(childNode);
+                        }
                     }
                     break;
                 case XmlNodeType.Text:
@@ -929,6 +943,8 @@ namespace TalriVia
             
             // The reader must stand on an element start tag, or an exception is thrown.
             ErrorIfWrongElement(Response, Response.Name);
+            if(Response.IsEmptyElement)
+                return(text);
             while(Response.Read() && 
               (Response.NodeType!=XmlNodeType.EndElement || Response.Name!=endField)) {
                 if(Response.NodeType==XmlNodeType.Text) {
