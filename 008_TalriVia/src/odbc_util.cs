@@ -1075,6 +1075,12 @@ namespace TalriVia
                       case "image":
                         list.Add("Image");
                         break;
+                      case "bit":
+                      case "float":
+                      case "real":
+                      case "money":
+                        list.Add(reader.GetValue(i));
+                        break;
                       default:
                         throw new Exception("Unhandled type: "+type_name);
                     }
