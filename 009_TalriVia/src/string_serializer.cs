@@ -11,8 +11,8 @@ namespace TalriVia
     {
         /// <summary>
         /// Writes one line per public instance field and property of the given type, recursing into
-        /// members that are themselves objects. Nothing tracks visited objects, so a reference
-        /// cycle recurses until the stack overflows.
+        /// members that are themselves objects. An object already being expanded higher up the
+        /// current path is not expanded again, so a reference cycle ends.
         /// </summary>
         public static void serialize_object_members_to_sb(Object serialize_from_object, StringBuilder sb, int indent, Type serialize_from_object_type)
         {
@@ -54,6 +54,18 @@ namespace TalriVia
             }
         }
 
+        // Objects whose members are being expanded on the current thread's recursion path.
+        [ThreadStatic]
+        private static List<object> members_path;
+
+        private static bool is_on_members_path(object value)
+        {
+            foreach (object on_path in members_path)
+                if (ReferenceEquals(on_path, value))
+                    return true;
+            return false;
+        }
+
         public static void serialize_object_to_sb(Object serialize_from_object, StringBuilder sb, int indent, string object_name, Type serialize_from_object_type)
         {
             // Indent grows by two spaces per nesting level.
@@ -70,18 +82,25 @@ namespace TalriVia
                 return;
             }
 
-            // Strings, DateTime and primitives print by value; other classes and structs expand
+            // Strings, DateTime, decimal, Guid and primitives print by value; other classes and structs expand
             // member by member. Arrays, and enums (whose base type is Enum), fall to the value
             // branch.
             if (!serialize_from_object_type.IsPrimitive
                     && serialize_from_object_type != typeof(string) && serialize_from_object_type != typeof(DateTime)
+                    && serialize_from_object_type != typeof(decimal) && serialize_from_object_type != typeof(Guid)
                     && ((serialize_from_object_type.IsClass && !serialize_from_object_type.IsArray)
                         || serialize_from_object_type.BaseType == typeof(System.ValueType)
                         || serialize_from_object_type.BaseType == typeof(System.Object)
                         || serialize_from_object_type.BaseType == typeof(System.MarshalByRefObject)))
             {
                 sb.Append("\r\n");
-                serialize_object_members_to_sb(serialize_from_object, sb, indent + 2, serialize_from_object_type);
+                if (members_path == null)
+                    members_path = new List<object>();
+                if (is_on_members_path(serialize_from_object))
+                    return;
+                members_path.Add(serialize_from_object);
+                try { serialize_object_members_to_sb(serialize_from_object, sb, indent + 2, serialize_from_object_type); }
+                finally { members_path.RemoveAt(members_path.Count - 1); }
             }
             else
             {
