@@ -81,7 +81,7 @@ if (display_xml)
 
 output_xml_str_ptr = process_xml(input_xml_str, null, 0, 0);
 
-if (output_xml_str_ptr.ToInt32() == 0)
+if (output_xml_str_ptr == IntPtr.Zero)
 	throw new Exception("PROCESS XML RETURNED NULL");
 
 // The string is copied into managed memory before the BSTR is freed, so output_xml_str stays

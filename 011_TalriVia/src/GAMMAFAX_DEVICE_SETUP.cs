@@ -114,7 +114,7 @@ namespace TalriVia
             xml_output(tree_view_root_element_name + " input", input_xml_str);
 
             IntPtr output_xml_bstr = process_xml(input_xml_str, null, 0, 0);
-            if (output_xml_bstr.ToInt32() == 0)
+            if (output_xml_bstr == IntPtr.Zero)
             {
                 throw new Exception("PROCESS XML RETURNED NULL");
             }

@@ -58,9 +58,8 @@ namespace TalriVia
 
             IntPtr bos_xml_result = process_xml(input_xml_str, null, 0, 0);
             
-            // ToInt32 is used to test for a null pointer. The native call is treated as having
-            // failed when it returns no string.
-            if (bos_xml_result.ToInt32() == 0)
+            // The native call is treated as having failed when it returns no string.
+            if (bos_xml_result == IntPtr.Zero)
                 throw new Exception("PROCESS XML RETURNED NULL");
 
             output_xml_str = Marshal.PtrToStringBSTR(bos_xml_result);

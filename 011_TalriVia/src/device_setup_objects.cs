@@ -830,8 +830,7 @@ namespace TalriVia {
                 output_xml_str_ptr = SER_DEVICE_SETUP.process_xml_from_dotnet(input_xml_str.ToString(), 0, 0, 0);
             }
 
-            // ToInt32 throws on a 64-bit process if the pointer does not fit in 32 bits.
-            if (output_xml_str_ptr.ToInt32() == 0) {
+            if (output_xml_str_ptr == IntPtr.Zero) {
                 throw new Exception("PROCESS XML RETURNED NULL");
             }
 
