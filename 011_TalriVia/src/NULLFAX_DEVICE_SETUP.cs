@@ -87,7 +87,7 @@ namespace TalriVia
             // The returned BSTR is owned by this caller and must be freed after being copied to a
             // managed string.
             IntPtr output_xml_bstr = process_xml(input_xml_str, null, 0, 0);
-            if (output_xml_bstr.ToInt32() == 0)
+            if (output_xml_bstr == IntPtr.Zero)
             {
                 throw new Exception("PROCESS XML RETURNED NULL");
             }
