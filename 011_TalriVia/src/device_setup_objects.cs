@@ -743,7 +743,7 @@ namespace TalriVia {
         /// thread's wait for the busy count finish.
         /// </summary>
         public void cancel() {
-            if (this.detect_thread != null) {
+            if ((this.detect_thread != null) && !this.done) {
                 this.do_cancel = true;
                 this.specific_cancel();
                 this.detect_thread.Join();
@@ -755,7 +755,7 @@ namespace TalriVia {
         }
 
         public void detect(DEVICE_SETUP_DONE_CALLBACK done_callback, DEVICE_SETUP_OUTPUT_CALLBACK output_callback, DEVICE_SETUP_OUTPUT_MODE allowed_output_modes) {
-            if (this.detect_thread != null) {
+            if ((this.detect_thread != null) && this.detect_thread.IsAlive) {
                 throw new Exception("Detection is already running");
             }
 
@@ -850,6 +850,7 @@ namespace TalriVia {
             Monitor.Enter(this);
             try {
                 this.verbose_output("Checking modems...");
+                this.detected_modem_list.Clear();
                 StringBuilder input_xml_str = new StringBuilder();
                 XmlTextWriter input_xml = new XmlTextWriter(new StringWriter(input_xml_str));
 
