@@ -395,9 +395,7 @@ namespace TalriVia
 		private void ShowString(XmlNode PropertyNode, string Value)
 		{
 			VALUE.Visible = true;
-			VALUE.Text = Value;
-			VALUE.Tag = null; // checked list box reverses this trick
-
+			// Read-only is set before the text, so that VALUE_TextChanged leaves a binary value alone.
 			if (Value == "** binary **")
 			{
 				VALUE.ReadOnly = true;
@@ -406,6 +404,8 @@ namespace TalriVia
 			{
 				VALUE.ReadOnly = false;
 			}
+			VALUE.Text = Value;
+			VALUE.Tag = null; // checked list box reverses this trick
 
 			// 32768 characters unless the property declares MaxStrLen. A null PropertyNode or a
 			// non-numeric MaxStrLen throws inside the try and keeps the default.
@@ -733,7 +733,7 @@ namespace TalriVia
 
 		private void VALUE_TextChanged(object sender, System.EventArgs e)
 		{
-			if (LISTVIEW_CONFIG.SelectedItems.Count > 0)
+			if (LISTVIEW_CONFIG.SelectedItems.Count > 0 && !VALUE.ReadOnly)
 			{
 				SetNewValue((XmlNode) LISTVIEW_CONFIG.SelectedItems[0].Tag, VALUE.Text);
 			}
