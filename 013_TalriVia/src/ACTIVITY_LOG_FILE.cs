@@ -619,7 +619,8 @@ namespace TalriVia
 
                   if (is_complete_event != 0)
                   {
-                     events.Add(Encoding.UTF8.GetString(line_buffer, 0, line_buffer_bytes));
+                     if (is_complete_event > 0 || line_buffer_bytes > 0)
+                        events.Add(Encoding.UTF8.GetString(line_buffer, 0, line_buffer_bytes));
 
                      if (events.Count >= max_line_count || is_complete_event < 0)
                      {
