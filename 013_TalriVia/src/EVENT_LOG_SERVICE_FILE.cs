@@ -169,8 +169,11 @@ namespace TalriVia
                         query_events( xml_input, xml_output );
                         break;
                     case "QueryLogs":
-                        // Consumes the empty QueryLogs element so the loop does not see it again.
-                        xml_input.ReadElementString();
+                        // Leaves the reader inside the QueryLogs element so the loop's next read
+                        // reaches the following command.
+                        if ( !xml_input.IsEmptyElement ) {
+                            xml_input.Read();
+                        }
                         query_logs( xml_output );
                         break;
                     default:
@@ -254,7 +257,7 @@ namespace TalriVia
                     else {
                         xml_input.Read();
                     }
-                    if ( xml_input.Depth < ele_depth ) {
+                    if ( xml_input.Depth < ele_depth || ( xml_input.Depth == ele_depth && xml_input.NodeType == XmlNodeType.EndElement ) ) {
                         break;
                     }
                 }
@@ -366,7 +369,7 @@ namespace TalriVia
                         xml_input.Read();
                     }
 
-                    if ( xml_input.Depth < ele_depth ) {
+                    if ( xml_input.Depth < ele_depth || ( xml_input.Depth == ele_depth && xml_input.NodeType == XmlNodeType.EndElement ) ) {
                         break;
                     }
                 }
@@ -505,6 +508,9 @@ namespace TalriVia
                                 write_event( log_file, process_str, event_str, xml_input );
                                 log_file = null;
                             }
+                            else {
+                                xml_input.Skip();
+                            }
                             break;
 
                         default:
@@ -516,7 +522,7 @@ namespace TalriVia
                         xml_input.Read();
                     }
 
-                    if ( xml_input.Depth < ele_depth ) {
+                    if ( xml_input.Depth < ele_depth || ( xml_input.Depth == ele_depth && xml_input.NodeType == XmlNodeType.EndElement ) ) {
                         break;
                     }
                 }
@@ -669,7 +675,7 @@ namespace TalriVia
                         xml_input.Read();
                     }
 
-                    if ( xml_input.Depth < ele_depth ) {
+                    if ( xml_input.Depth < ele_depth || ( xml_input.Depth == ele_depth && xml_input.NodeType == XmlNodeType.EndElement ) ) {
                         break;
                     }
                 }
