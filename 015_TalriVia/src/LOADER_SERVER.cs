@@ -187,6 +187,11 @@ namespace TalriVia
                 {
                     lock (this)
                     {
+                        if (m_load_or_unload_event.WaitOne(0, false))
+                        {
+                            m_last_error_str = "Busy";
+                            return 0;
+                        }
                         // With no existing module, a new entry is always appended, even if the
                         // load is then refused.
                         if (lmi == null)
