@@ -110,7 +110,7 @@ namespace TalriVia
             }
           }
         }
-        else
+        else if (! ServiceControllerUnload)
         {
           dbg_out("Get xml config");
           // Load the config and look for any LoaderNotification information
