@@ -291,6 +291,13 @@ namespace TalriVia
 				// about 10 s.
 				run_test(_args);
 
+				// No output file means run_test has already reported the error.
+				if (!File.Exists(temp))
+				{
+					TestButton.Enabled = true;
+					return;
+				}
+
 				XmlDocument doc = new XmlDocument();
 				// Keeps the loader from fetching external resources named in the file.
 				doc.XmlResolver = null;
