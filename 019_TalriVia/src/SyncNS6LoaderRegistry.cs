@@ -191,19 +191,29 @@ namespace TalriVia
                 // reprocess removed nodes by the SynchronizeAfter attribute
                 if (post_modules.Count > 0)
                 {
-                    foreach (XmlNode mod_node in loader_node.SelectNodes("Module"))
+                    bool inserted_any = true;
+                    while (post_modules.Count > 0 && inserted_any)
                     {
-                        string node_filename = FileName_from_node(mod_node).ToUpper();
-                        if (post_modules.TryGetValue(node_filename, out XmlNode insert_node))
+                        inserted_any = false;
+                        foreach (XmlNode mod_node in loader_node.SelectNodes("Module"))
                         {
-                            loader_node.InsertAfter(insert_node, mod_node);
-                            loader_node_is_modified = true;
-                            post_modules.Remove(node_filename);
-                            if (post_modules.Count == 0)
-                                break;
-                        }
+                            string node_filename = FileName_from_node(mod_node).ToUpper();
+                            if (post_modules.TryGetValue(node_filename, out XmlNode insert_node))
+                            {
+                                loader_node.InsertAfter(insert_node, mod_node);
+                                loader_node_is_modified = true;
+                                inserted_any = true;
+                                post_modules.Remove(node_filename);
+                                if (post_modules.Count == 0)
+                                    break;
+                            }
 
+                        }
                     }
+
+                    // modules whose target is not present are kept at the end
+                    foreach (XmlNode insert_node in post_modules.Values)
+                        loader_node.InsertBefore(insert_node, null);
                 }
 
                 save_changed_xml = loader_node_is_modified;
