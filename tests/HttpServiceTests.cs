@@ -233,6 +233,36 @@ namespace TalriVia.Tests
 			XmlNode ev = rsp.SelectSingleNode("EventLogService/QueryEventsResponse/Events/Event");
 			Assert.Equal("hello event", ev.Attributes["Message"].Value);
 			Assert.Equal("Tests", ev.Attributes["Process"].Value);
+
+			// asking for more events than the log holds reports the ones there are
+			rsp = http.api("<HttpService><EventLogService><QueryEvents><LogFile>TestLog</LogFile><Count>10</Count></QueryEvents></EventLogService></HttpService>");
+			Assert.Equal("1", rsp.SelectSingleNode("EventLogService/QueryEventsResponse/Count").InnerText);
+		}
+
+		[Fact]
+		public void Commands_of_one_api_request_are_each_answered()
+		{
+			XmlElement rsp = http.api("<HttpService><EventLogService>" +
+				"<OpenLog><LogFile>BatchLog</LogFile></OpenLog>" +
+				"<WriteEvent><LogFile>BatchLog</LogFile><Message>batch event</Message></WriteEvent>" +
+				"<CloseLog><LogFile>BatchLog</LogFile></CloseLog>" +
+				"<QueryLogs/>" +
+				"<QueryEvents><LogFile>BatchLog</LogFile></QueryEvents>" +
+				"</EventLogService></HttpService>");
+			foreach (string name in new string[] { "OpenLog", "WriteEvent", "CloseLog", "QueryLogs", "QueryEvents" })
+				Assert.NotNull(rsp.SelectSingleNode("//" + name + "Response"));
+			Assert.Equal("batch event", rsp.SelectSingleNode("//QueryEventsResponse/Events/Event/@Message").Value);
+		}
+
+		[Fact]
+		public void Write_event_with_debug_before_its_log_name_is_answered()
+		{
+			string body;
+			WebHeaderCollection headers;
+			Task<int> answer = Task.Run(() => http.request("POST", "/HttpService.api",
+				"<HttpService><EventLogService><WriteEvent><Debug><a/></Debug><LogFile>DebugLog</LogFile><Message>m</Message></WriteEvent></EventLogService></HttpService>", out body, out headers));
+			Assert.True(answer.Wait(5000), "no answer to a write with its debug first");
+			Assert.Equal(200, answer.Result);
 		}
 
 		[Fact]
@@ -270,17 +300,19 @@ namespace TalriVia.Tests
 				using (OdbcCommand cmd = con.CreateCommand())
 				{
 					// ODBC_UTIL reads the SQL Server type names; PostgreSQL reports varchar as such, but int as int4
-					cmd.CommandText = "DROP TABLE IF EXISTS http_svc_test; CREATE TABLE http_svc_test (id VARCHAR(8), name VARCHAR(32)); INSERT INTO http_svc_test VALUES ('1', 'alpha'), ('2', 'beta')";
+					cmd.CommandText = "DROP TABLE IF EXISTS http_svc_test; CREATE TABLE http_svc_test (id VARCHAR(8), name VARCHAR(32), price MONEY); INSERT INTO http_svc_test VALUES ('1', 'alpha', 1), ('2', 'beta', 2.5)";
 					cmd.ExecuteNonQuery();
 				}
 			}
 
 			XmlElement rsp = http.api("<HttpService><SqlService><Query><Database>talrivia</Database><Table>http_svc_test</Table>" +
 				"<Select>id = '2'</Select><Count>0</Count><Column><Name>id</Name><Type>STRING</Type></Column><Column><Name>name</Name><Type>STRING</Type></Column>" +
+				"<Column><Name>price</Name></Column>" +
 				"</Query></SqlService></HttpService>");
 			XmlNode query = rsp.SelectSingleNode("SqlService/QueryResponse");
 			Assert.Equal("0", query["StatusNum"].InnerText);
 			Assert.Equal("beta", query.SelectSingleNode("Record/name").InnerText);
+			Assert.Equal("2.5", query.SelectSingleNode("Record/price").InnerText);
 			Assert.Single(query.SelectNodes("Record"));
 		}
 	}
