@@ -173,6 +173,29 @@ namespace TalriVia.Tests
 		}
 
 		/// <summary>
+		/// A MySQL and a RADIUS store open together on the mixed-values interface; OK leaves each
+		/// its own interface and provider.
+		/// </summary>
+		[Fact]
+		public void Stores_of_different_interfaces_keep_their_own_through_OK()
+		{
+			DRIVERS_CONFIG.PORT_SERVER_DB radius = new DRIVERS_CONFIG.PORT_SERVER_DB(DRIVERS_CONFIG.PORT_SERVER_DB_TYPE.BillingDb, null);
+			radius.db_interface_type = DRIVERS_CONFIG.PORT_SERVER_DB.INTERFACE_TYPE.RADIUS;
+			radius.db_provider = DRIVERS_CONFIG.PORT_SERVER_DB.DB_PROVIDER_DLL_RADIUS;
+			List<DRIVERS_CONFIG.PORT_SERVER_DB> db_list = new List<DRIVERS_CONFIG.PORT_SERVER_DB> { mysql_store("talrivia_store"), radius };
+			using (DatabaseProperties dlg = open(db_list))
+			{
+				Assert.Equal(DatabaseProperties.MULTIVALUE_str, control<ComboBox>(dlg, "InterfaceComboBox").Text);
+				click(dlg, "MyOKButton_Click");
+				Assert.Equal(DialogResult.OK, dlg.DialogResult);
+			}
+			Assert.Equal(DRIVERS_CONFIG.PORT_SERVER_DB.INTERFACE_TYPE.MySQL, db_list[0].db_interface_type);
+			Assert.Equal(DRIVERS_CONFIG.PORT_SERVER_DB.INTERFACE_TYPE.RADIUS, db_list[1].db_interface_type);
+			Assert.Equal(DRIVERS_CONFIG.PORT_SERVER_DB.DB_PROVIDER_DLL_RADIUS, db_list[1].db_provider);
+			Assert.Empty(messages);
+		}
+
+		/// <summary>
 		/// Create database over one holding a table with records: IPFSConfig (stand-in) counts
 		/// them, the data-loss warning needs its check box, then the database is made anew. The
 		/// table layout is not in the tree, so CreateTable comes back as an error, shown by the

@@ -219,6 +219,36 @@ namespace TalriVia.Tests
 		}
 
 		[Fact]
+		public void VoIP_Fax_remotes_all_removed_are_removed_from_the_Port_Server_file_by_Apply()
+		{
+			string ps_file = write_port_server_config(0, 2, 0);
+			Program.setup_mode = SETUP_MODE.PortServer;
+			using (SetupDialog dlg = open("IPFaxPorts=4,FaxPorts=0"))
+			{
+				dlg.SFH.AddDriverConfig(FaxHardwareTypes.DotFaxNetServer);
+				call(dlg, "UpdateValidState", true);
+				select(dlg, "VoIP Fax");
+				restore_global_xml();
+				SetupDotFaxNetServerControl page = control<SetupDotFaxNetServerControl>(dlg, "setupDotFaxNetServerControl");
+				add_remote(page, "127.0.0.5", 1);
+				click(page, "ApplyButton_Click");
+				DataGridView grid = control<DataGridView>(page, "SIPRemoteGridView");
+				grid.CurrentCell = grid.Rows[0].Cells[0];
+				click(page, "RemoveSipRemoteButton_Click");
+				Assert.Equal(0, grid.RowCount);
+				click(page, "ApplyButton_Click");
+				dlg.Close();
+			}
+
+			Assert.Equal(2, messages.Count(m => m.StartsWith("Fax settings has been saved.")));
+			XmlDocument saved = new XmlDocument();
+			saved.Load(ps_file);
+			DOTFAX_COMMUNICATOR_SETTINGS read = new DOTFAX_COMMUNICATOR_SETTINGS();
+			FB_XML_DESERIALIZER.deserialize_from_xml(read, new XmlNodeReader(saved.DocumentElement.SelectSingleNode("DOTFAX_NET_SERVER")));
+			Assert.Empty(read.porta_fax_config.sip_remotes_array ?? new PORTA_FAX_SIP_REMOTE[0]);
+		}
+
+		[Fact]
 		public void VoIP_Fax_ports_stored_past_the_licence_all_become_send_and_receive_ports_of_the_licence()
 		{
 			write_port_server_config(2, 2, 2);

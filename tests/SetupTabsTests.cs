@@ -117,6 +117,13 @@ namespace TalriVia.Tests
 				click(page, "PREFIX_Leave");
 				Assert.Equal(new[] { "Send,Receive", "Send", "Send,Receive" }, grid_column(grid, 3));
 				Assert.Equal(new[] { "", "+1 555 0102", "" }, grid_column(grid, 4));
+				// With all three ports selected their CSIDs and prefixes differ: leaving the boxes
+				// unedited keeps each port's own.
+				select_rows(grid, 0, 1, 2);
+				click(page, "CSID_Leave");
+				click(page, "PREFIX_Leave");
+				Assert.Equal(new[] { "", "+1 555 0102", "" }, grid_column(grid, 4));
+				Assert.Equal(new[] { "", "8", "" }, grid_column(grid, 5));
 				// Port 3 debugs, port 1 is disabled, then port 3 moves up and port 1 is removed.
 				select_rows(grid, 2);
 				click(page, "MENUITEM_DEBUG_Click");
@@ -267,6 +274,8 @@ namespace TalriVia.Tests
 		public void Port_Server_settings_databases_and_proxy_are_saved_by_OK_to_its_files()
 		{
 			string[] files = port_server_files();
+			// A billing store served by a provider DLL of its own.
+			File.WriteAllText(files[1], File.ReadAllText(files[1]).Replace("<Server/>", "<Server><BillingDb><DbProvider>Custom.dll</DbProvider></BillingDb></Server>"));
 			use_global_xml(files);
 			Program.setup_mode = SETUP_MODE.PortServer;
 			answers[typeof(DatabaseProperties)] = form =>
@@ -309,6 +318,8 @@ namespace TalriVia.Tests
 			// The servers database, set in the database dialog, is written to every server.
 			foreach (string f in files.Take(4))
 				Assert.Equal("SERVERS", load(f).SelectSingleNode("//IPFS/Server/ServersDb/Table").InnerText);
+			// The billing store keeps its provider.
+			Assert.Equal("Custom.dll", load(files[1]).SelectSingleNode("//IPFS/Server/BillingDb/DbProvider")?.InnerText);
 			Assert.Equal("http://127.0.0.1:8085/nsps/nsps.aspx", load(files[4]).SelectSingleNode("//HttpProxyServer/Setup/@Url").Value);
 			Assert.Equal("1", load(files[4]).SelectSingleNode("//HttpProxyServer/Setup/@Local").Value);
 			Assert.DoesNotContain(messages, m => m.Contains("error"));

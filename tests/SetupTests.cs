@@ -109,6 +109,24 @@ namespace TalriVia.Tests
 		}
 
 		[Fact]
+		public void OK_stays_open_when_the_engine_cannot_write_the_configuration()
+		{
+			using (SetupDialog dlg = new SetupDialog())
+			{
+				dlg.Show();
+				Application.DoEvents();
+				// A folder where the engine writes its configuration file.
+				Directory.CreateDirectory(Path.Combine(dir, "engine", "config.xml"));
+				control<Button>(dlg, "BUTTON_OK").PerformClick();
+				Application.DoEvents();
+				Assert.NotEqual(DialogResult.OK, dlg.DialogResult);
+				Assert.True(dlg.Visible);
+			}
+			Assert.Contains(messages, m => m.Contains("Cannot write the configuration"));
+			Assert.DoesNotContain(messages, m => m.Contains("The configuration has been saved"));
+		}
+
+		[Fact]
 		public void The_engine_refuses_a_new_license_key()
 		{
 			using (SetupFaxHardware sfh = new SetupFaxHardware())
