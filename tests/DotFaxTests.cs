@@ -208,6 +208,34 @@ namespace TalriVia.Tests
 		}
 
 		[Fact]
+		public void a_direct_load_that_fails_part_way_reports_the_error_and_frees_what_it_opened()
+		{
+			// NOSUCH fails after B2BFAX is loaded; the second B2BFAX fails to link after the first opened its ports
+			foreach (string[] driver_names in new string[][] { new string[] { "B2BFAX", "NOSUCH" }, new string[] { "B2BFAX", "B2BFAX" } })
+			{
+				DOTFAX_COMMUNICATOR_SETTINGS settings = direct_settings();
+				ManualResetEvent init_done = new ManualResetEvent(false);
+				FB_ERROR init_error = null;
+
+				settings.driver_names_to_load = driver_names;
+				DOTFAX_COMMUNICATOR.init(str => { }, fb_error => { init_error = fb_error; init_done.Set(); }, settings, null, null, null);
+				Assert.True(init_done.WaitOne(10000));
+				Assert.NotNull(init_error);
+			}
+
+			FAX_APP app = new FAX_APP(direct_settings());
+			try
+			{
+				app.send("5551234", "5550100");
+				assert_page_sent_and_received(app);
+			}
+			finally
+			{
+				app.uninit();
+			}
+		}
+
+		[Fact]
 		public void sends_and_receives_a_page_through_porta_fax()
 		{
 			FAX_APP app = new FAX_APP(porta_settings(0));

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -127,6 +128,24 @@ namespace TalriVia.Tests
 			Assert.Null(info["Module"]);
 		}
 
+		[Fact]
+		public void Loader_started_from_Main_with_U_and_no_instance_running_loads_nothing()
+		{
+			string dir = new_temp_dir();
+			File.Copy(Path.Combine(bin_dir, "017_TalriVia.xml"), Path.Combine(dir, "017_TalriVia.xml"));
+			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(bin_dir, "017_TalriVia.exe") + "\" /U \"/CFGPATH=" + dir + "\"");
+			psi.UseShellExecute = false;
+			psi.RedirectStandardOutput = true;
+			using (Process loader = Process.Start(psi))
+			{
+				loader.StandardOutput.ReadToEnd();
+				Assert.True(loader.WaitForExit(60000));
+			}
+
+			// /U only stops a running loader; with none running no load is tried and no log written
+			Assert.False(File.Exists(LOADER_SERVER.cvt_loader_cfg_name_to_log_name(Path.Combine(dir, "017_TalriVia.xml"))));
+		}
+
 		/// <summary>
 		/// Fills HKLM\SOFTWARE\TalriVia\WLoader and calls the Synchronizer as load_loader_config does.
 		/// It runs in its own application domain: Mono reads MONO_REGISTRY_PATH once per domain.
@@ -170,8 +189,16 @@ namespace TalriVia.Tests
 				"<Module><FileName>Old.dll</FileName></Module>" +
 				"<Module><FileName>Kept.dll</FileName><DoNotSynchronize>1</DoNotSynchronize></Module>" +
 				"</Loader></Configuration>";
-			string result_xml, error;
-			bool sync_config_changes;
+			string follow_cfg_xml =
+				"<Configuration><Loader><LoadAsApplication>0</LoadAsApplication>" +
+				"<Module><FileName>HttpService.dll</FileName></Module>" +
+				"<Module><FileName>DOTFAX_PLUGIN.dll /X</FileName></Module>" +
+				"<Module><FileName>Extra.dll</FileName><SynchronizeAfter>HttpService.dll</SynchronizeAfter></Module>" +
+				"<Module><FileName>Extra2.dll</FileName><SynchronizeAfter>Extra.dll</SynchronizeAfter></Module>" +
+				"<Module><FileName>Stray.dll</FileName><SynchronizeAfter>Gone.dll</SynchronizeAfter></Module>" +
+				"</Loader></Configuration>";
+			string result_xml, error, follow_xml, follow_error;
+			bool sync_config_changes, follow_config_changes;
 
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", reg_dir);
 			AppDomainSetup setup = new AppDomainSetup();
@@ -183,6 +210,10 @@ namespace TalriVia.Tests
 				result_xml = sync_run.run(cfg_xml, Path.Combine(dir, "Loader.xml"),
 					new string[] { "HTTP service", "HttpService.dll", "DotFax plug-in", "DOTFAX_PLUGIN.dll /X" },
 					out sync_config_changes, out error);
+				// a module following a module that is itself moved, or one that is gone, is kept
+				follow_xml = sync_run.run(follow_cfg_xml, Path.Combine(dir, "Loader.xml"),
+					new string[] { "HTTP service", "HttpService.dll", "DotFax plug-in", "DOTFAX_PLUGIN.dll /X" },
+					out follow_config_changes, out follow_error);
 			}
 			finally
 			{
@@ -204,6 +235,12 @@ namespace TalriVia.Tests
 			Assert.True(new MODULE_CERTIFICATE_INFO(modules[0]["Certificate"].InnerText, "TEST-ID").check_certificate("HttpService.dll"));
 			Assert.Equal("Kept.dll", modules[1]["FileName"].InnerText);
 			Assert.Equal("DOTFAX_PLUGIN.dll /X", modules[2]["FileName"].InnerText);
+
+			Assert.Null(follow_error);
+			Assert.True(follow_config_changes);
+			doc.LoadXml(follow_xml);
+			Assert.Equal(new string[] { "HttpService.dll", "Extra.dll", "Extra2.dll", "DOTFAX_PLUGIN.dll /X", "Stray.dll" },
+				doc.DocumentElement["Loader"].SelectNodes("Module/FileName").Cast<XmlNode>().Select(file_name => file_name.InnerText));
 		}
 	}
 }
