@@ -525,8 +525,13 @@ namespace TalriVia
                         write_debug_page(return_data, 0, return_data.Length);
                         return return_data;
                     }
-                    else
-                    { wait_and_update_status(); }
+                    // Waits without wait_and_update_status: its _update_status takes a payload
+                    // that comes in while receiving as audio, and that payload is this page's
+                    // data. The next pass peeks again; a lost session is recorded as the error.
+                    else if (net_session.ipfs_session.session_state != IPFS_SESSION_STATE.OPEN)
+                    { _update_status(); }
+                    else if (!net_session.ipfs_session.action_event.WaitOne(180 * 1000, false))
+                    { FB_EXCEPTION.throw_fb_exception(DOTFAX_MSG_CLASS.SESSION_TIMEOUT); }
                 }
             }
             catch (Exception e)
