@@ -10,7 +10,7 @@ using Xunit;
 namespace TalriVia.Tests
 {
 	/// <summary>
-	/// The HTTP service's configuration editors (007 ZENVEVEL_CTRL, FB_WEB_APP_FORM,
+	/// The HTTP service's configuration editors (007 FB_WEB_SITE_CTRL, FB_WEB_APP_FORM,
 	/// FB_VIRTUAL_FOLDER_FORM, FB_IP_FILTER_CTRL, FB_IP_RANGE_FORM, IP_ADDRESS_FORM; 013
 	/// HTTP_SERVER_CTRL) driven through their own handlers. The modal dialogs they open are answered
 	/// by a timer, one step per dialog in the order they appear; message boxes are closed and their
@@ -105,9 +105,9 @@ namespace TalriVia.Tests
 			form.BeginInvoke((MethodInvoker)delegate { click(o, handler); });
 		}
 
-		static ZENVEVEL_CTRL site_ctrl(ZENVEVEL web_site)
+		static FB_WEB_SITE_CTRL site_ctrl(FB_WEB_SITE web_site)
 		{
-			ZENVEVEL_CTRL ctrl = new ZENVEVEL_CTRL();
+			FB_WEB_SITE_CTRL ctrl = new FB_WEB_SITE_CTRL();
 			ctrl.set_ui(web_site);
 			return ctrl;
 		}
@@ -125,8 +125,8 @@ namespace TalriVia.Tests
 		[Fact]
 		public void Web_app_with_a_folder_is_added_to_the_site()
 		{
-			ZENVEVEL web_site = new ZENVEVEL();
-			ZENVEVEL_CTRL ctrl = site_ctrl(web_site);
+			FB_WEB_SITE web_site = new FB_WEB_SITE();
+			FB_WEB_SITE_CTRL ctrl = site_ctrl(web_site);
 			step("FB_WEB_APP_FORM", form =>
 			{
 				text(field(form, "web_app_ctrl"), "name_text_box", "shop");
@@ -156,9 +156,9 @@ namespace TalriVia.Tests
 		[Fact]
 		public void Edited_web_app_replaces_the_old_one_and_keeps_what_was_not_changed()
 		{
-			ZENVEVEL web_site = new ZENVEVEL();
+			FB_WEB_SITE web_site = new FB_WEB_SITE();
 			web_site.additional_web_apps = new FB_WEB_APP[] { web_app("shop", "/shop/"), web_app("docs", "/docs/") };
-			ZENVEVEL_CTRL ctrl = site_ctrl(web_site);
+			FB_WEB_SITE_CTRL ctrl = site_ctrl(web_site);
 			((ListBox)field(ctrl, "additional_web_apps_list_box")).SelectedIndex = 0;
 			step("FB_WEB_APP_FORM", form =>
 			{
@@ -182,9 +182,9 @@ namespace TalriVia.Tests
 		[Fact]
 		public void Removing_the_last_web_app_leaves_the_site_without_one()
 		{
-			ZENVEVEL web_site = new ZENVEVEL();
+			FB_WEB_SITE web_site = new FB_WEB_SITE();
 			web_site.additional_web_apps = new FB_WEB_APP[] { web_app("shop", "/shop/") };
-			ZENVEVEL_CTRL ctrl = site_ctrl(web_site);
+			FB_WEB_SITE_CTRL ctrl = site_ctrl(web_site);
 			((ListBox)field(ctrl, "additional_web_apps_list_box")).SelectedIndex = 0;
 
 			click(ctrl, "delete_button_Click");

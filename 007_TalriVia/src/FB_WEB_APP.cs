@@ -55,7 +55,7 @@ namespace TalriVia
             return true;
         }
         
-        public void init(FB_WEB_SERVER_INTERFACE web_server, ZENVEVEL parent_web_site)
+        public void init(FB_WEB_SERVER_INTERFACE web_server, FB_WEB_SITE parent_web_site)
         {
             base.init(web_server, parent_web_site);
             // init additional virtual folders

@@ -334,7 +334,7 @@ namespace TalriVia
 		string server_name { get; }
 		string version_string { get; }
 		string server_hdr_value { get; }
-		ZENVEVEL web_site { get; }
+		FB_WEB_SITE web_site { get; }
 		FB_WEB_LOG_LEVEL log_level { get; }
 		/// <summary>
 		/// This call does no level filtering itself; the FB_WEB_UTILS overloads that take a level

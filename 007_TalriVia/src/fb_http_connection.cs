@@ -27,7 +27,7 @@ namespace TalriVia
 		public int				status_code;			// last status code returned to client
 
 		public FB_WEB_SERVER_INTERFACE	web_server;
-		public ZENVEVEL				web_site;
+		public FB_WEB_SITE				web_site;
 
 		public Stream					network_stream;
 		public FB_HTTP_STREAM_READER	input_stream;

@@ -50,7 +50,7 @@ public class FB_HTTP_REQUEST
     public List<string> header_pairs;
     public List<int> header_indexes;
 
-    public ZENVEVEL web_site;
+    public FB_WEB_SITE web_site;
     public FB_WEB_APP web_app;
     public FB_VIRTUAL_FOLDER virtual_folder;
 

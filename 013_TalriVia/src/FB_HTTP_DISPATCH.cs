@@ -186,7 +186,7 @@ namespace TalriVia
 
     public class HTTP_SERVER_CONFIG
     {
-        public ZENVEVEL          web_site = new ZENVEVEL();       // official copy of user security settings
+        public FB_WEB_SITE          web_site = new FB_WEB_SITE();       // official copy of user security settings
         public string               server_name = string.Empty;
         public string               server_hdr_value = string.Empty;    // on wire "Server:" header name & version
         public int                  server_port = 88;

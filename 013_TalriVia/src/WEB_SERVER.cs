@@ -50,7 +50,7 @@ namespace TalriVia
         public string server_name { get { return config.server_name; } }
         public string version_string { get { return _version_string; } }
         public string server_hdr_value { get { return config.server_hdr_value; } }
-        public ZENVEVEL web_site { get { return config.web_site; } }
+        public FB_WEB_SITE web_site { get { return config.web_site; } }
         public FB_WEB_LOG_LEVEL log_level { get { return config.log_level; } }
 
         public void write_log(string process, string message, string debug)

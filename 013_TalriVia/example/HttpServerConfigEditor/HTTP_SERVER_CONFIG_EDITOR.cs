@@ -9,7 +9,7 @@ namespace TalriVia
 	/// <summary>
 	/// Example host of the HTTP service's configuration editors: reads the HttpService section of a
 	/// loader config into HTTP_SERVER_CONFIG, shows HTTP_SERVER_CTRL (server settings) and
-	/// ZENVEVEL_CTRL (the site's web apps) on it, and Save writes the edited section back.
+	/// FB_WEB_SITE_CTRL (the site's web apps) on it, and Save writes the edited section back.
 	/// Usage: HttpServerConfigEditor.exe [loader config]; without one, 017_TalriVia.xml beside it.
 	/// </summary>
 	public class HTTP_SERVER_CONFIG_EDITOR
@@ -27,7 +27,7 @@ namespace TalriVia
 			string server_hdr_value = server_hdr_value_node == null ? string.Empty : server_hdr_value_node.InnerText;
 
 			HTTP_SERVER_CTRL server_ctrl = new HTTP_SERVER_CTRL();
-			ZENVEVEL_CTRL web_site_ctrl = new ZENVEVEL_CTRL();
+			FB_WEB_SITE_CTRL web_site_ctrl = new FB_WEB_SITE_CTRL();
 			Button save_button = new Button();
 			server_ctrl.Dock = DockStyle.Top;
 			web_site_ctrl.Dock = DockStyle.Fill;

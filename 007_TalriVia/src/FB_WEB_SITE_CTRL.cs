@@ -21,7 +21,7 @@ namespace TalriVia
 
 	/////////////////////////////////////////////////////////////////////////////
 
-	public class ZENVEVEL_CTRL : UserControl
+	public class FB_WEB_SITE_CTRL : UserControl
 	{
 		#region Control Variables
 		private System.Windows.Forms.GroupBox groupBox1;
@@ -39,7 +39,7 @@ namespace TalriVia
 
 		/////////////////////////////////////////////////////////////////////////////
 
-		public ZENVEVEL_CTRL()
+		public FB_WEB_SITE_CTRL()
 		{
 			//
 			// Required for Windows Form Designer support
@@ -150,10 +150,10 @@ namespace TalriVia
 			this.edit_button.Text = "Edit";
 			this.edit_button.Click += new System.EventHandler(this.edit_button_Click);
 			// 
-			// ZENVEVEL_CTRL
+			// FB_WEB_SITE_CTRL
 			// 
 			this.Controls.Add(this.groupBox1);
-			this.Name = "ZENVEVEL_CTRL";
+			this.Name = "FB_WEB_SITE_CTRL";
 			this.Size = new System.Drawing.Size(336, 272);
 			this.groupBox1.ResumeLayout(false);
 			this.panel2.ResumeLayout(false);
@@ -167,7 +167,7 @@ namespace TalriVia
 
 		#region Interface Methods (FB_SITE_SERVER_INTF)
 
-		public void set_ui(ZENVEVEL web_site)
+		public void set_ui(FB_WEB_SITE web_site)
 		{
 			// Cleared first so that repeated calls do not duplicate entries. A null
 			// additional_web_apps leaves the list empty.
@@ -185,9 +185,9 @@ namespace TalriVia
 
 		/////////////////////////////////////////////////////////////////////////////
 
-		public void get_ui(ZENVEVEL web_site)
+		public void get_ui(FB_WEB_SITE web_site)
 		{
-			// store the current contents of the UI in a zenvevel structure
+			// store the current contents of the UI in an FB_WEB_SITE structure
 			if(additional_web_apps_list_box.Items.Count > 0)
 			{
 				// A new array is built in the list box's display order.

@@ -12,7 +12,7 @@ namespace TalriVia
     /// Root web app of the site. It also owns further web apps and a map from normalized virtual
     /// path to the folder or app serving it.
     /// </summary>
-    public class ZENVEVEL : FB_WEB_APP
+    public class FB_WEB_SITE : FB_WEB_APP
     {
         private Hashtable _virtual_folder_map = new Hashtable();
         public FB_WEB_APP [] additional_web_apps;
@@ -22,7 +22,7 @@ namespace TalriVia
             get { return this._virtual_folder_map; } 
         }
 
-        public ZENVEVEL()
+        public FB_WEB_SITE()
         {
             this.default_documents = "default.html,default.htm,index.html,index.htm,default.aspx";
             this.asp_net_extensions = ".asmx,.aspx,.ashx,.axd,.vsdisco,.rem,.soap";
