@@ -149,7 +149,7 @@ namespace TalriVia
 									string port = SFH.GetPortName(connector_info);
 									porties.Add(port);
 								}
-								// CAS-37897: sort ports on name
+								// sort ports on name
 								Array.Sort(OrderedPortList = porties.ToArray());
 								SFH.UpdateOrderedPortList(GetOrderPortListAsString());
 							}
@@ -164,7 +164,7 @@ namespace TalriVia
 
 					foreach (XmlNode ican_port in SFH.GetPortList(DriverNode))
 					{
-						// CAS-18112 - this may be null if the port was half added, but the
+						// this may be null if the port was half added, but the
 						// driver for it was removed - it's not usable anyway
 						string fax_driver_name = SFH.GetRegistryValue(ican_port, "fax_driver_name");
 						if (fax_driver_name != null)
@@ -369,7 +369,7 @@ namespace TalriVia
 		object[] GetPortInfo(XmlNode portRecord)
 		{
 			object[] ret = new object[7];
-			//CAS-12429-J0W6Q3: The image key is <state>, don't substitute integers as the icons can move around
+			//The image key is <state>, don't substitute integers as the icons can move around
 			ret[0] = PORT_LIST_ICONS.Images[XmlDoc.GetElementText(portRecord, "state")];
 			ret[1] = XmlDoc.GetElementText(portRecord, "index");
 			ret[2] = XmlDoc.GetElementText(portRecord, "port_name");
@@ -629,7 +629,7 @@ namespace TalriVia
 				}
 			}
 			PORT_GRID.Refresh();
-			//CAS-33901-M7K3U9 - Update the first row, in case it changed
+			//Update the first row, in case it changed
 			PORT_GRID.InvalidateRow(0);
 		}
 
