@@ -114,8 +114,8 @@ namespace TalriVia
           try  // to see if controlled unload is in progress
           {
             const W32Event.EVENT_FLASGS
-              SYNCHRONIZE = (W32Event.EVENT_FLASGS)0x100000,
-              EVENT_ALL_ACCESS = (W32Event.EVENT_FLASGS)0x1F0003,
+              SYNCHRONIZE = W32Event.EVENT_FLASGS.SYNCHRONIZE,
+              EVENT_ALL_ACCESS = W32Event.EVENT_FLASGS.EVENT_ALL_ACCESS,
               GENERIC_ALL_ACCESS = SYNCHRONIZE | EVENT_ALL_ACCESS;
             uint h3;
             if ((h3 = W32Event.OpenEvent(GENERIC_ALL_ACCESS, false, event_3_name)) != 0)
@@ -152,8 +152,8 @@ namespace TalriVia
             try
             {
               const W32Event.EVENT_FLASGS
-              SYNCHRONIZE = (W32Event.EVENT_FLASGS)0x100000,
-              EVENT_ALL_ACCESS = (W32Event.EVENT_FLASGS)0x1F0003,
+              SYNCHRONIZE = W32Event.EVENT_FLASGS.SYNCHRONIZE,
+              EVENT_ALL_ACCESS = W32Event.EVENT_FLASGS.EVENT_ALL_ACCESS,
               GENERIC_ALL_ACCESS = SYNCHRONIZE | EVENT_ALL_ACCESS;
               if ((h3 = W32Event.OpenEvent(GENERIC_ALL_ACCESS, false, event_3_name)) == 0)
               {
