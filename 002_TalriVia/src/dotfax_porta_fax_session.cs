@@ -160,7 +160,7 @@ namespace TalriVia
 			{
 				// Both flags are cleared before the release call, so a later call of this method
 				// never releases twice.
-				mode &= ~(DOTFAX_PORTA_FAX_SESSION_MODE)(DOTFAX_PORTA_FAX_SESSION_MODE.HOLDUP_MODE_VALID_MASK | DOTFAX_PORTA_FAX_SESSION_MODE.NEED_RELEASE_HOLDUP_MASK);
+				mode &= ~(DOTFAX_PORTA_FAX_SESSION_MODE.HOLDUP_MODE_VALID_MASK | DOTFAX_PORTA_FAX_SESSION_MODE.NEED_RELEASE_HOLDUP_MASK);
 				porta_host_session.release_holdup(0, holdup_mode, null);
 			}
 		}

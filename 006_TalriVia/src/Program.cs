@@ -200,7 +200,7 @@ namespace TalriVia
 		{
 			GLOBAL_XML_CFG gcfg = new GLOBAL_XML_CFG();
 			FB_ERROR fb_error = gcfg.read_global_cfg(LDR_UTIL.get_Global_xml_filename());
-			if ((object)fb_error != null && fb_error.error_number != 0)
+			if (fb_error != null && fb_error.error_number != 0)
 				throw new ApplicationException(fb_error.error_message);
 
 			List<ACTIVE_SERVICE> list = new List<ACTIVE_SERVICE>();

@@ -576,7 +576,7 @@ namespace TalriVia
         private void WriteStringArrayToXml(ref XmlTextWriter writer, string[] Val)
         {
             byte[] Buffer;
-            byte[] TrailingBuffer = {(byte) 0, (byte) 0};
+            byte[] TrailingBuffer = {0, 0};
             UTF8Encoding enc = new UTF8Encoding();
             for (int i = 0; i < Val.Length; i++)
             {

@@ -172,7 +172,7 @@ namespace TalriVia
 
 				ADVAPI32_IMPORTS.BuildExplicitAccessWithName(ref ea, trustee_name, access_types, access_mode, (byte)ace_flags);
 
-				if ((status = ADVAPI32_IMPORTS.SetEntriesInAcl((uint)1, ref ea, acl, out new_aclp)) != 0)
+				if ((status = ADVAPI32_IMPORTS.SetEntriesInAcl(1, ref ea, acl, out new_aclp)) != 0)
 					throw_security_error("SetEntriesInAcl", status);
 				
 				if ((status = ADVAPI32_IMPORTS.SetNamedSecurityInfo(object_name, object_type, SECURITY_INFORMATION.DACL_SECURITY_INFORMATION, System.IntPtr.Zero, System.IntPtr.Zero, new_aclp, System.IntPtr.Zero)) != 0)

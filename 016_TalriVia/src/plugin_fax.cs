@@ -8,7 +8,7 @@ namespace TalriVia {
   public abstract class PLUGIN_FAX {
 
     public FAX_DEVICE         fax_device                   = new FAX_DEVICE();
-    public ushort             io_buffer_size               = (ushort)8192;
+    public ushort             io_buffer_size               = 8192;
     public uint               audio_read_buffer_size;
 
     public SHOW_TYPE_AND_MODE show_mode                    = SHOW_TYPE_AND_MODE.SEPARATE_FILES_AS_COMMAND_LINE
@@ -1064,7 +1064,7 @@ namespace TalriVia {
       this.thread_func_ptr    = thread_func_ptr;
       this.thread_param_ptr   = thread_param_ptr;
 
-      thread = new Thread( new ThreadStart( thread_func ), (int) 128 * 1024 );
+      thread = new Thread( new ThreadStart( thread_func ), 128 * 1024 );
       thread.Start();
     }
 
