@@ -108,12 +108,14 @@ namespace TalriVia.Tests
 			});
 		}
 
-		[Fact]
-		public void Loader_started_from_Main_with_the_shipped_config_refuses_the_product_id()
+		/// <summary>
+		/// Runs 017_TalriVia.exe with the shipped config copied to a new folder, which it returns.
+		/// </summary>
+		static string run_loader_from_main(string args)
 		{
 			string dir = new_temp_dir();
 			File.Copy(Path.Combine(bin_dir, "017_TalriVia.xml"), Path.Combine(dir, "017_TalriVia.xml"));
-			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(bin_dir, "017_TalriVia.exe") + "\" \"/CFGPATH=" + dir + "\"");
+			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(bin_dir, "017_TalriVia.exe") + "\" " + args + "\"/CFGPATH=" + dir + "\"");
 			psi.UseShellExecute = false;
 			psi.RedirectStandardOutput = true;
 			using (Process loader = Process.Start(psi))
@@ -121,6 +123,13 @@ namespace TalriVia.Tests
 				loader.StandardOutput.ReadToEnd();
 				Assert.True(loader.WaitForExit(60000));
 			}
+			return dir;
+		}
+
+		[Fact]
+		public void Loader_started_from_Main_with_the_shipped_config_refuses_the_product_id()
+		{
+			string dir = run_loader_from_main("");
 
 			XmlElement info = read_log(Path.Combine(dir, "017_TalriVia.xml"));
 			Assert.Equal("NotLoaded", info["State"].InnerText);
@@ -131,16 +140,7 @@ namespace TalriVia.Tests
 		[Fact]
 		public void Loader_started_from_Main_with_U_and_no_instance_running_loads_nothing()
 		{
-			string dir = new_temp_dir();
-			File.Copy(Path.Combine(bin_dir, "017_TalriVia.xml"), Path.Combine(dir, "017_TalriVia.xml"));
-			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(bin_dir, "017_TalriVia.exe") + "\" /U \"/CFGPATH=" + dir + "\"");
-			psi.UseShellExecute = false;
-			psi.RedirectStandardOutput = true;
-			using (Process loader = Process.Start(psi))
-			{
-				loader.StandardOutput.ReadToEnd();
-				Assert.True(loader.WaitForExit(60000));
-			}
+			string dir = run_loader_from_main("/U ");
 
 			// /U only stops a running loader; with none running no load is tried and no log written
 			Assert.False(File.Exists(LOADER_SERVER.cvt_loader_cfg_name_to_log_name(Path.Combine(dir, "017_TalriVia.xml"))));
