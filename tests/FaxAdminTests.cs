@@ -245,6 +245,37 @@ namespace TalriVia.Tests
 		}
 
 		[Fact]
+		public void Broadcast_keeping_sent_messages_reports_each_once_over_several_pumps()
+		{
+			start_service();
+			// a message still sending keeps the broadcast pumping until it is moved to SENT
+			string queues = Path.Combine(dir, "engine", "queues");
+			Directory.CreateDirectory(Path.Combine(queues, "Q_ID_SENDING", "held"));
+			File.WriteAllText(Path.Combine(queues, "Q_ID_SENDING", "held", "entry.xml"),
+				"<BEGIN_SECTION><MESSAGE_HANDLE>held</MESSAGE_HANDLE><MESSAGE_COMPLETION_CODE>0</MESSAGE_COMPLETION_CODE><RECEIVER_NAME>Dee</RECEIVER_NAME></BEGIN_SECTION>");
+			string report = Path.Combine(dir, "report.csv");
+			using (Timer sent = new Timer { Interval = 2500 })
+			using (SendBroadCast form = new SendBroadCast())
+			{
+				sent.Tick += (o, e) => { sent.Stop(); Directory.Move(Path.Combine(queues, "Q_ID_SENDING", "held"), Path.Combine(queues, "Q_ID_SENT", "held")); };
+				form.Show();
+				file_names.Enqueue(file("list.csv", "To,Fax\nAnn,5550001\nBen,5550002\nCal,5550003\n"));
+				click(form, "SELECT_BROADCAST_LIST_Click");
+				control<TextBox>(form, "REPORT_FILE").Text = report;
+				control<CheckBox>(form, "DONT_DELETE_SENT").Checked = true;
+				control<CheckBox>(form, "KEEP_OPEN").Checked = true;
+				sent.Start();
+				control<Button>(form, "BUTTON_SEND").PerformClick();
+				Assert.Equal("4", control<Label>(form, "TOTAL_SUCCESS").Text);
+				form.Close();
+			}
+			string[] rows = File.ReadAllLines(report);
+			Assert.Equal(5, rows.Length);
+			Assert.Contains(",Dee,", rows[4]);
+			Assert.Equal(4, sent_queue().Count);
+		}
+
+		[Fact]
 		public void Broadcast_refuses_to_keep_more_than_1000_sent_messages()
 		{
 			start_service();

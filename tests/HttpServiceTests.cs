@@ -33,6 +33,7 @@ namespace TalriVia.Tests
 			Directory.CreateDirectory(Path.Combine(site, "docs"));
 			File.WriteAllText(Path.Combine(site, "index.html"), "<html><body>home page</body></html>");
 			File.WriteAllText(Path.Combine(site, "docs", "readme.txt"), "read me");
+			File.WriteAllText(Path.Combine(site, "docs", "传真.txt"), "fax");
 			Directory.CreateDirectory(Path.Combine(dir, "private"));
 			File.WriteAllText(Path.Combine(dir, "private", "secret.html"), "secret");
 			Directory.CreateDirectory(Path.Combine(dir, "off"));
@@ -179,8 +180,10 @@ namespace TalriVia.Tests
 			WebHeaderCollection headers;
 			Assert.Equal(302, http.request("GET", "/docs", null, out body, out headers));
 			Assert.Equal("/docs/", headers["Location"]);
-			Assert.Equal(200, http.get("/docs/", out body));
+			Assert.Equal(200, http.request("GET", "/docs/", null, out body, out headers));
 			Assert.Contains("readme.txt", body);
+			// a name of multi-byte characters: Content-Length counts the body's bytes
+			Assert.Equal(Encoding.UTF8.GetByteCount(body).ToString(), headers["Content-Length"]);
 		}
 
 		[Fact]

@@ -22,6 +22,7 @@ namespace TalriVia
         private int SentCount;
         private int SuccessCount;
         private int FailedCount;
+        private HashSet<string> ReportedMessages = new HashSet<string>();
 
         private bool SubmitInProgress;
         private bool AbortRequested;
@@ -285,13 +286,15 @@ namespace TalriVia
 
             foreach (XmlNode m in messages)
             {
-                if (reportWriter != null)
+                // A kept message stays in the queue; only the first pass that finds it reports it.
+                bool reported = DONT_DELETE_SENT.Checked && !ReportedMessages.Add(m.SelectSingleNode("MESSAGE_HANDLE").InnerText);
+                if (reportWriter != null && !reported)
                 {
                     // The report is written and the counts updated before the message is deleted,
                     // because its data can't be read back once it is gone.
                     reportWriter.WriteRaw(m.OuterXml);
                 }
-                if (streamWriter != null)
+                if (streamWriter != null && !reported)
                 {
                     WriteCSV(m);
                 }
@@ -332,6 +335,7 @@ namespace TalriVia
             int BroadcastCount = Convert.ToInt32(MESSAGE_COUNT.Text); // total recipients in list.
 
             ResetCounts();
+            ReportedMessages.Clear();
 
             int CurrentRecord = 0;
             try

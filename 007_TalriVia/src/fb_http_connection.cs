@@ -399,7 +399,7 @@ namespace TalriVia
 					body = string.Empty;
 
 				// Content-Length is mandatory in a response if other end of keepalive is to know where our response ends
-				send(make_response_headers(status_code, null, extra_headers, body.Length));
+				send(make_response_headers(status_code, null, extra_headers, output_stream.Encoding.GetByteCount(body)));
 
 				// .NET doesn't like to send an empty entity body (it considers it invalid), but in that
 				// special case, we want to send nothing anyway.
