@@ -317,6 +317,11 @@ namespace TalriVia.Tests
 			Assert.Equal("beta", query.SelectSingleNode("Record/name").InnerText);
 			Assert.Equal("2.5", query.SelectSingleNode("Record/price").InnerText);
 			Assert.Single(query.SelectNodes("Record"));
+
+			// ODBC_UTIL lists the table through the driver manager's own handles
+			ODBC_UTIL db = new ODBC_UTIL();
+			Assert.True(db.connect_to_server(HTTP_SERVICE_FIXTURE.ODBC_DSN, "talrivia"));
+			Assert.Contains(db.get_tables(), t => t.get_str(DATABASE_UTIL.prop_Name) == "http_svc_test");
 		}
 	}
 }

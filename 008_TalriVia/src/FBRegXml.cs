@@ -89,11 +89,13 @@ namespace TalriVia
             // closes it.
             Validate(rNode);
 
+            Mode import_mode = mode;
             FBRegistryKey rkey = GetRootRegKey(rNode);
 
             WriteXmlToRegistry(rkey, rNode);
 
             rkey.Close();
+            mode = import_mode;
         }
 
         private void DeleteSubKeyTree(FBRegistryKey rKey, string Name)
@@ -164,13 +166,14 @@ namespace TalriVia
 
         /// <summary>
         /// Child elements that contain element children are subkeys; the rest are values or
-        /// RegBase. A "Mode" attribute changes the field mode, and that change carries over to the
-        /// siblings and descendants processed after it, not just to this element.
+        /// RegBase. A "Mode" attribute holds for its element and what lies beneath it; the Mode of
+        /// a RegBase holds for the rest of its key.
         /// </summary>
         private void WriteXmlToRegistry(FBRegistryKey rkey, XmlNode xNode)
         {
             foreach (XmlNode tNode in (xNode.SelectNodes("*")))
             {
+                Mode sibling_mode = mode;
                 if (IsNestedElement(tNode))
                 {
                     string KeyName = tNode.Name;
@@ -207,6 +210,10 @@ namespace TalriVia
                 else
                 {
                     ModifyRegistry(rkey, tNode);
+                }
+                if (tNode.Name != RegBase)
+                {
+                    mode = sibling_mode;
                 }
             }
         }

@@ -51,7 +51,9 @@ namespace TalriVia
 					{
 						Type new_type;
 
-						if ((new_type = Type.GetType(input_xml.Value)) != null && type_attr.IsAssignableFrom(new_type))
+						// Where the member only says object, the named type must be a value type or one of this product's own.
+						if ((new_type = Type.GetType(input_xml.Value)) != null && type_attr.IsAssignableFrom(new_type) &&
+							(type_attr != typeof(object) || new_type.IsValueType || new_type.Namespace == typeof(FB_XML_DESERIALIZER).Namespace))
 						{
 							type_attr = new_type;
 						}

@@ -93,8 +93,7 @@ namespace TalriVia
             sec_attribs.bInheritHandle = false;
 
             try {
-                SECURITY_UTIL.init_security_descriptor_all_access(ref sec_attribs.lpSecurityDescriptor);
-
+                // No descriptor: the pipe gets the default security of the process that creates it.
                 if ( ( pipe_handle = KERNEL32_IMPORTS.CreateNamedPipe(
                         "\\\\.\\pipe\\" + pipe_name,
                         ACCESS_TYPES.GENERIC_WRITE | ACCESS_TYPES.FILE_READ_DATA | ACCESS_TYPES.FILE_WRITE_DATA,

@@ -22,7 +22,7 @@ namespace TalriVia
         private class ODBCDLL
         {
           // { Handle type constants for SQLAllocHandle() }
-          public const uint SQL_NULL_HANDLE     =0; // 0L; Null handle
+          public static readonly IntPtr SQL_NULL_HANDLE = IntPtr.Zero; // 0L; Null handle
 
           public const uint SQL_HANDLE_ENV      =1; // 1; Environment
           public const uint SQL_HANDLE_DBC      =2; // 2; Connection
@@ -49,30 +49,30 @@ namespace TalriVia
           public static extern ushort SQLAllocHandle
           (
             UInt32   HandleType,
-            UInt32   InputHandle,
-            out UInt32  OutputHandle
+            IntPtr   InputHandle,
+            out IntPtr  OutputHandle
           );
 
           [DllImport("odbc32.dll", EntryPoint = "SQLFreeHandle")]
           public static extern ushort SQLFreeHandle
           (
             UInt32 HandleType,
-            UInt32 Handle
+            IntPtr Handle
           );
 
           [DllImport("odbc32.dll", EntryPoint = "SQLSetEnvAttr")]
           public static extern ushort SQLSetEnvAttr
           (
-            UInt32 EnvironmentHandle,
+            IntPtr EnvironmentHandle,
             UInt32 Attribute,
-            UInt32 Value,
+            IntPtr Value,
             UInt32 StringLength
           );
 
           [DllImport("odbc32.dll", EntryPoint = "SQLDriverConnect")]
           public static extern ushort SQLDriverConnect(
-            uint hdbc, 
-            uint hwnd, 
+            IntPtr hdbc, 
+            IntPtr hwnd, 
             string szConnStrIn, 
             int cbConnStrIn, 
             [MarshalAs(UnmanagedType.LPStr)] StringBuilder szConnStrOut, 
@@ -83,13 +83,13 @@ namespace TalriVia
 
           [DllImport("odbc32.dll", EntryPoint = "SQLDisconnect")]
           public static extern ushort SQLDisconnect(
-            uint   ConnectionHandle
+            IntPtr ConnectionHandle
             );
 
           [DllImport("odbc32.dll", EntryPoint = "SQLTables")]
           public static extern ushort SQLTables
             (
-              uint StatementHandle,
+              IntPtr StatementHandle,
               string  CatalogName,
               int     NameLength1,
               string  SchemaName,
@@ -102,17 +102,17 @@ namespace TalriVia
 
           [DllImport("odbc32.dll", EntryPoint = "SQLBindCol")]
           public static extern ushort SQLBindCol(
-            uint StatementHandle,
+            IntPtr StatementHandle,
             uint ColumnNumber,
             int TargetType,
             IntPtr TargetValue,
-            int BufferLength,
-            out int StrLen_or_Ind
+            IntPtr BufferLength,
+            IntPtr StrLen_or_Ind
           );
 
           [DllImport("odbc32.dll", EntryPoint = "SQLFetch")]
           public static extern ushort SQLFetch(
-            uint StatementHandle
+            IntPtr StatementHandle
           );
 
           public static bool sql_ok(ushort rc)
@@ -123,15 +123,16 @@ namespace TalriVia
           public class BIND_COL
           {
             public IntPtr ptr;
-            public int len;
+            public IntPtr len;
 
-            public BIND_COL(uint statement_handle, uint column_index, int size)
+            public BIND_COL(IntPtr statement_handle, uint column_index, int size)
             {
-              ODBC_UTIL.ODBCDLL.SQLBindCol(statement_handle, column_index, ODBCDLL.SQL_C_CHAR, ptr = Marshal.AllocHGlobal(size), size, out len);
+              ODBC_UTIL.ODBCDLL.SQLBindCol(statement_handle, column_index, ODBCDLL.SQL_C_CHAR, ptr = Marshal.AllocHGlobal(size), (IntPtr)size, len = Marshal.AllocHGlobal(IntPtr.Size));
             }
             public void free()
             {
               Marshal.FreeHGlobal(ptr);
+              Marshal.FreeHGlobal(len);
             }
 
             public void clear()
@@ -321,20 +322,20 @@ namespace TalriVia
         public SMALL_PROPS[] get_tables_and_views(bool get_views)
         {
           List<SMALL_PROPS> tables_and_views = new List<SMALL_PROPS>();
-          uint henv;
+          IntPtr henv;
           if (ODBCDLL.sql_ok(ODBCDLL.SQLAllocHandle(ODBCDLL.SQL_HANDLE_ENV, ODBCDLL.SQL_NULL_HANDLE, out henv)))
           {
-            if (ODBCDLL.sql_ok(ODBCDLL.SQLSetEnvAttr(henv, ODBCDLL.SQL_ATTR_ODBC_VERSION, ODBCDLL.SQL_OV_ODBC3, 0)))
+            if (ODBCDLL.sql_ok(ODBCDLL.SQLSetEnvAttr(henv, ODBCDLL.SQL_ATTR_ODBC_VERSION, (IntPtr)ODBCDLL.SQL_OV_ODBC3, 0)))
             {
-              uint hdbc;
+              IntPtr hdbc;
               if (ODBCDLL.sql_ok(ODBCDLL.SQLAllocHandle(ODBCDLL.SQL_HANDLE_DBC, henv, out hdbc)))
               {
                 StringBuilder connect_chars = new StringBuilder(1024);
                 int chars_written;
 
-                if (ODBCDLL.sql_ok(ODBCDLL.SQLDriverConnect(hdbc, 0, this.odbc_con.ConnectionString, this.odbc_con.ConnectionString.Length + 1, connect_chars, connect_chars.Capacity, out chars_written, ODBCDLL.SQL_DRIVER_NOPROMPT)))
+                if (ODBCDLL.sql_ok(ODBCDLL.SQLDriverConnect(hdbc, IntPtr.Zero, this.odbc_con.ConnectionString, this.odbc_con.ConnectionString.Length + 1, connect_chars, connect_chars.Capacity, out chars_written, ODBCDLL.SQL_DRIVER_NOPROMPT)))
                 {
-                  uint hstmt;
+                  IntPtr hstmt;
                   if (ODBCDLL.sql_ok(ODBCDLL.SQLAllocHandle(ODBCDLL.SQL_HANDLE_STMT, hdbc, out hstmt)))
                   {
                     if (ODBCDLL.sql_ok(ODBCDLL.SQLTables(hstmt, null, 0, null, 0, null, ODBCDLL.SQL_NTS, get_views ? "TABLE,VIEW" : "TABLE", ODBCDLL.SQL_NTS)))

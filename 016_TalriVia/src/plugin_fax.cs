@@ -595,6 +595,10 @@ namespace TalriVia {
                         = (IntPtr)( (ulong)(long)image_buffer_start_ptr
                                                         +
                                                  io_buffer_size );
+        audio_buffer_end_ptr
+                        = (IntPtr)( (ulong)(long)audio_buffer_start_ptr
+                                                        +
+                                                 audio_read_buffer_size );
 
         PLUGIN_FAX_W32_IMPORTS.
                                 assign_fax_comm_fax_device_ptr(
@@ -688,11 +692,11 @@ namespace TalriVia {
       show.line_write( "_reset" );
 
       if ( sip_call_id_int_ptr   != IntPtr.Zero ) {
-        Marshal.FreeHGlobal( sip_call_id_int_ptr );
+        Marshal.FreeCoTaskMem( sip_call_id_int_ptr );
         sip_call_id_int_ptr   = IntPtr.Zero;
       }
       if ( referred_by_int_ptr   != IntPtr.Zero ) {
-        Marshal.FreeHGlobal( referred_by_int_ptr );
+        Marshal.FreeCoTaskMem( referred_by_int_ptr );
         referred_by_int_ptr   = IntPtr.Zero;
       }
       fax_status        = new FAX_STATUS();
@@ -747,7 +751,7 @@ namespace TalriVia {
         if ( str_ptr != sip_call_id_int_ptr ) {
 
           if ( sip_call_id_int_ptr   != IntPtr.Zero ) {
-            Marshal.FreeHGlobal( sip_call_id_int_ptr );
+            Marshal.FreeCoTaskMem( sip_call_id_int_ptr );
           }
           sip_call_id_int_ptr = str_ptr;
         }
@@ -758,7 +762,7 @@ namespace TalriVia {
         if ( str_ptr != referred_by_int_ptr ) {
 
           if ( referred_by_int_ptr   != IntPtr.Zero ) {
-            Marshal.FreeHGlobal( referred_by_int_ptr );
+            Marshal.FreeCoTaskMem( referred_by_int_ptr );
           }
           referred_by_int_ptr = str_ptr;
         }
